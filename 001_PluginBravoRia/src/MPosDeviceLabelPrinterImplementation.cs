@@ -1,0 +1,259 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Plugin.BravoRia.Abstractions;
+
+namespace Plugin.BravoRia
+{
+	internal partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
+	{
+		public async Task<int> drawBarcodeCode49(string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, int hri, int startingMode, int rotation)
+		{
+			return await drawBarcode(6, data, xPos, yPos, widthNarrow, widthWide, height, hri, startingMode, rotation);
+		}
+
+
+		public async Task<int> drawBarcodeCodaBlock(string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, bool securityLevel, int numberOfCharactersPerRow, char mode, int numberOfRowToEncode)
+		{
+			// The mode character is sent as its code offset by '@'. For example, 'A' (65) becomes
+			// 64 + 65 = 129.
+			return await drawBarcode(23, data, xPos, yPos, widthNarrow, widthWide, height, (securityLevel == true ? 1 : 0), numberOfCharactersPerRow, ('@'+((int)mode)), numberOfRowToEncode);
+		}
+
+
+		public async Task<int> drawBarcodeMicroPDF(string data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode, int rotation)
+		{
+			return await drawBarcode(48, data, xPos, yPos, moduleWidth, moduleHeight, mode, rotation);
+		}
+
+
+		public async Task<int> drawBarcodeIMB(string data, int xPos, int yPos, bool hri, int rotation)
+		{
+			return await drawBarcode(69, data, xPos, yPos, (hri == true ? 1 : 0), rotation);
+		}
+
+
+		public async Task<int> drawBarcodeMSI(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int checkDigitSelection, bool printCheckDigit, int hri, int rotation)
+		{
+			return await drawBarcode(2, data, xPos, yPos, narrowWidth, wideWidth, height, checkDigitSelection, (printCheckDigit == true ? 1 : 0), hri, rotation);
+		}
+
+
+		public async Task<int> drawBarcodePlessey(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, bool printCheckDigit, int hri, int rotation)
+		{
+			return await drawBarcode(3, data, xPos, yPos, narrowWidth, wideWidth, height, (printCheckDigit == true ? 1 : 0), hri, rotation);
+		}
+
+
+		public async Task<int> drawBarcodeTLC39(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int rowHeightOfMicroPDF417, int narrowWidthOfMicroPDF417, int rotation)
+		{
+			return await drawBarcode(4, data, xPos, yPos, narrowWidth, wideWidth, height, rowHeightOfMicroPDF417, narrowWidthOfMicroPDF417, rotation);
+		}
+
+
+		public async Task<int> drawBarcodeRSS(string data, int xPos, int yPos, int barcodeType, int magnification, int separatorHeight, int barcodeHeight, int segmentWidth, int rotation)
+		{
+			return await drawBarcode(5, data, xPos, yPos, barcodeType, magnification, separatorHeight, barcodeHeight, segmentWidth, rotation);
+		}
+
+
+		public async Task<int> drawTextVectorFont(string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool italic, bool rightToLeft, int alignment)
+		{
+			// -1 selects the vector font and -2 the device font. Bold and italic are sent as 'E'
+			// and 'I', or '\0' when off.
+			return await drawText(-1, data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, (reverse == true ? 1 : 0), (bold == true ? 'E' : '\0' ), (italic == true ? 'I' : '\0' ), (rightToLeft == true ? 1 : 0), alignment);
+		}
+
+
+		public async Task<int> drawTextDeviceFont(string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool rightToLeft, int alignment)
+		{
+			return await drawText(-2, data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, (reverse == true ? 1 : 0), (bold == true ? 'E' : '\0'), (rightToLeft == true ? 1 : 0), alignment);
+		}
+
+
+		public async Task<int> openService(uint timeout)
+		{
+			MPosDebug.WriteLine("LabelPrinterImplementation openService : START", this.debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation openService : ConnectionString = " + this.ConnectionString, this.debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation openService : CommandMode = " + this.CommandMode, this.debugId);
+
+			// Calling open again while open leaves the existing connection as it is and reports
+			// success.
+			if (IsOpen == true)
+			{
+				MPosDebug.WriteLine("LabelPrinterImplementation openService : MPOS_ALREADY_OPEN", this.debugId);
+				MPosDebug.WriteLine("LabelPrinterImplementation openService : END", this.debugId);
+				return MPosResult.MPOS_SUCCESS;
+			}
+
+			// AUTO is refused before any connection is built, so the caller must choose a concrete
+			// command mode.
+			if (CommandMode == MPosCommandMode.AUTO)
+			{
+				MPosDebug.WriteLine("MPosDeviceLabelPrinterImplementation openService : END", this.debugId);
+				return MPosResult.MPOS_FAIL_PARAM;
+			}
+
+			// A new connection is built on every open attempt that is not already open. A null
+			// result means the interface type, connection string or device ID could not be used.
+			MPosConnection = MPosConnectionBuilder.Current.Build(InterfaceType, ConnectionString, DeviceID);
+			if (MPosConnection == null)
+			{
+				MPosDebug.WriteLine("LabelPrinterImplementation openService : MPosConnectionBuilder.Current.Build failed.", this.debugId);
+				MPosDebug.WriteLine("LabelPrinterImplementation openService : END", this.debugId);
+				return MPosResult.MPOS_FAIL_PARAM;
+			}
+			MPosConnection.CommandMode = CommandMode;
+
+			try
+			{
+				if (await MPosConnection.openAsync(timeout) == true)
+				{
+					byte[] inputData;
+					byte[] responseData;
+
+					// ASKII code "^PI2\r\n" = Firmware Version
+					await MPosConnection.writeAsync(Encoding.ASCII.GetBytes("^PI2\r\n"), 3000, false);
+					inputData = await MPosConnection.readAsync(3000);
+					if (inputData != null)
+					{
+						// Drops the last two bytes of the reply, taken to be the line terminator.
+						// A reply shorter than two bytes gives a negative length and throws, which
+						// the catch below turns into MPOS_FAIL_UNKNOWN.
+						responseData = new byte[inputData.Length - 2];
+						Buffer.BlockCopy(inputData, 0, responseData, 0, responseData.Length);
+						FirmwareVersion = System.Text.Encoding.ASCII.GetString(responseData);
+						MPosDebug.WriteLine("LabelPrinterImplementation openService : FirmwareVersion = " + this.FirmwareVersion, debugId);
+					}
+
+					// ASKII code "CB@^PI0\r\n" = ModelName
+					await MPosConnection.writeAsync(Encoding.ASCII.GetBytes("CB@^PI0\r\n"), 3000, false);
+					inputData = await MPosConnection.readAsync(3000);
+					if (inputData != null)
+					{
+						responseData = new byte[inputData.Length - 2];
+						Buffer.BlockCopy(inputData, 0, responseData, 0, responseData.Length);
+						ModelName = System.Text.Encoding.ASCII.GetString(responseData);
+						MPosDebug.WriteLine("LabelPrinterImplementation openService : ModelName = " + this.ModelName, debugId);
+
+						// Only models whose name contains one of these prefixes are accepted. Any
+						// other reply, or no reply at all, falls through to close the connection
+						// and return MPOS_FAIL_UNKNOWN.
+						if ((ModelName.Contains("SLP-") == true) || (ModelName.Contains("SRP-") == true) || (ModelName.Contains("SPP-") == true))
+						{
+							IsOpen = true;
+							MPosDebug.WriteLine("LabelPrinterImplementation openService : END", this.debugId);
+							return MPosResult.MPOS_SUCCESS;
+						}
+					}
+					// Clears the connection on rejection so that directIO and closeService see no
+					// half-open link.
+					await MPosConnection.closeAsync(3000);
+					MPosConnection = null;
+				}
+			}
+			catch (Exception ex)
+			{
+				int lineNumber = 0;
+				// Takes the line number from the last ":line " in the stack trace for logging. It
+				// stays 0 when no such marker exists or parsing fails.
+				int indexOfLineNumber = (ex.StackTrace.LastIndexOf(":line "));
+				if (indexOfLineNumber != -1)
+				{
+					int.TryParse(ex.StackTrace.Substring(indexOfLineNumber + ":line ".Length), out lineNumber);
+				}
+				MPosDebug.WriteLine("LabelPrinterImplementation openService : lineNumber = " + lineNumber, this.debugId);
+			}
+
+			MPosDebug.WriteLine("LabelPrinterImplementation openService : END", this.debugId);
+			return MPosResult.MPOS_FAIL_UNKNOWN;
+		}
+
+
+		public async Task<int> closeService(uint closeTimeout)
+		{
+			MPosDebug.WriteLine("LabelPrinterImplementation closeService : START", this.debugId);
+
+			// Marked closed first, so directIO refuses new work even if closing the connection
+			// takes time. The call succeeds even when nothing was open.
+			IsOpen = false;
+
+			if (MPosConnection != null)
+			{
+				await MPosConnection.closeAsync(closeTimeout);
+				MPosConnection = null;
+			}
+
+			MPosDebug.WriteLine("LabelPrinterImplementation closeService : END", this.debugId);
+			return MPosResult.MPOS_SUCCESS;
+		}
+
+
+		public async Task<int> directIO(byte[] data)
+		{
+			byte[] response;
+			MPosDebug.WriteLine("LabelPrinterImplementation directIO : START", this.debugId);
+
+			int ret;
+			if ((IsOpen == false) || (MPosConnection == null))
+			{
+				MPosDebug.WriteLine("LabelPrinterImplementation directIO : MPOS_FAIL_NO_OPEN", this.debugId);
+				MPosDebug.WriteLine("LabelPrinterImplementation directIO : END", this.debugId);
+				// 1002 is returned when the service is not open, as the log line above states.
+				return 1002;
+			}
+
+
+			int writtenBytes = 0;
+			if (data != null)
+			{
+				MPosDebug.WriteLine("LabelPrinterImplementation directIO : data.Length = " + data.Length, this.debugId);
+				// Uses a timeout of 3 here, while openService uses 3000 for the same calls.
+				writtenBytes = await MPosConnection.writeAsync(data, 3, false);
+				MPosDebug.WriteLine("LabelPrinterImplementation directIO : written bytes = " + writtenBytes, this.debugId);
+			}
+
+			MPosDebug.WriteLine("LabelPrinterImplementation directIO : END", this.debugId);
+
+
+			// A reply is read only when a listener is attached, and it is passed on even when
+			// null. Without a listener, any reply stays unread.
+			if (this.dataEvent != null)
+			{
+				response = await MPosConnection.readAsync(3);
+				this.dataEvent(response);
+			}
+
+
+			// Success depends only on bytes having been written. Null data writes nothing, so it
+			// returns 1000 even though the listener may still be called.
+			if (writtenBytes > 0)
+			{
+				ret = MPosResult.MPOS_SUCCESS;
+			}
+			else
+			{
+				ret = 1000;
+			}
+
+
+			return ret;
+		}
+
+
+		public async Task<int> print(int numberOfCopies)
+		{
+			int ret;
+
+			// ^PR[Number of copies]
+			string command = "^PR" + numberOfCopies + "\r\n";
+
+			var data = Encoding.ASCII.GetBytes(command);
+
+			ret = await directIO(data);
+
+			return ret;
+		}
+	}
+}
