@@ -1,5 +1,4 @@
 using Plugin.BravoRia.Abstractions;
-using Plugin.BravoRia.Extension;
 using System;
 using System.Linq;
 using System.Text;

@@ -488,7 +488,7 @@ namespace Plugin.BravoRia
             bool[] boResult = new bool[] { true, true, true, true };
             boResult[(int)Param.checkDigitSelection] = Enum.GetValues(typeof(MPosLabelCheckDigitSelection)).Cast<int>().Any(x => x == checkDigitSelection);
             boResult[(int)Param.rotation] = Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation);
-            boResult[(int)Param.hri] = Enum.GetValues(typeof(MPosLabelHriValues)).Cast<int>().Any(x => x == hri);
+            boResult[(int)Param.hri] = Enum.GetValues(typeof(MPosLabelHRI)).Cast<int>().Any(x => x == hri);
 
             foreach (bool item in boResult)
             {

@@ -10,51 +10,86 @@ namespace Plugin.BravoRia
 	{
 		public async Task<int> drawBarcodeCode49(string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, int hri, int startingMode, int rotation)
 		{
-			return await drawBarcode(6, data, xPos, yPos, widthNarrow, widthWide, height, hri, startingMode, rotation);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : START", debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : data = " + data + ", xPos = " + xPos.ToString() + ", yPos = " + yPos.ToString(), debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : widthNarrow = " + widthNarrow.ToString() + ", widthWide = " + widthWide.ToString() + ", height = " + height.ToString(), debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : hri = " + hri.ToString() + ", startingMode = " + startingMode.ToString() + ", rotation = " + rotation.ToString(), debugId);
+
+			int checkResult = checkDrawParameters("drawBarcodeCode49", isMember(typeof(MPosLabelHRI), hri) && isMember(typeof(MPosLabelRotation), rotation));
+			if (checkResult != MPosResult.MPOS_SUCCESS)
+			{
+				return checkResult;
+			}
+
+			// Positions are raised to 0, the sizes to 1, and the starting mode is kept within 0..7.
+			xPos = Math.Max(xPos, 0);
+			yPos = Math.Max(yPos, 0);
+			widthNarrow = Math.Max(widthNarrow, 1);
+			widthWide = Math.Max(widthWide, 1);
+			height = Math.Max(height, 1);
+			startingMode = Math.Min(Math.Max(startingMode, 0), 7);
+
+			// Example: B310,20,C,2,5,50,1,0,0,'data' followed by CRLF; "C" selects Code 49.
+			string printCommand = "B3" + xPos.ToString() + "," + yPos.ToString() + ",C,";
+			printCommand += widthNarrow.ToString() + "," + widthWide.ToString() + "," + height.ToString() + ",";
+			printCommand += hri.ToString() + "," + startingMode.ToString() + "," + rotation.ToString() + ",";
+
+			return await sendDrawCommand("drawBarcodeCode49", printCommand, Encoding.UTF8.GetBytes(data));
 		}
 
 
 		public async Task<int> drawBarcodeCodaBlock(string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, bool securityLevel, int numberOfCharactersPerRow, char mode, int numberOfRowToEncode)
 		{
-			// The mode character is sent as its code offset by '@'. For example, 'A' (65) becomes
-			// 64 + 65 = 129.
-			return await drawBarcode(23, data, xPos, yPos, widthNarrow, widthWide, height, (securityLevel == true ? 1 : 0), numberOfCharactersPerRow, ('@'+((int)mode)), numberOfRowToEncode);
-		}
-
-
-		public async Task<int> drawBarcodeMicroPDF(string data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode, int rotation)
-		{
-			return await drawBarcode(48, data, xPos, yPos, moduleWidth, moduleHeight, mode, rotation);
-		}
-
-
-		public async Task<int> drawBarcodeIMB(string data, int xPos, int yPos, bool hri, int rotation)
-		{
-			return await drawBarcode(69, data, xPos, yPos, (hri == true ? 1 : 0), rotation);
+			return await drawBarcodeCodaBlock(mode, data, xPos, yPos, widthNarrow, widthWide, height, securityLevel, numberOfCharactersPerRow, numberOfRowToEncode);
 		}
 
 
 		public async Task<int> drawBarcodeMSI(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int checkDigitSelection, bool printCheckDigit, int hri, int rotation)
 		{
-			return await drawBarcode(2, data, xPos, yPos, narrowWidth, wideWidth, height, checkDigitSelection, (printCheckDigit == true ? 1 : 0), hri, rotation);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : START", debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : data = " + data + ", xPos = " + xPos.ToString() + ", yPos = " + yPos.ToString(), debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : narrowWidth = " + narrowWidth.ToString() + ", wideWidth = " + wideWidth.ToString() + ", height = " + height.ToString(), debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : checkDigitSelection = " + checkDigitSelection.ToString() + ", printCheckDigit = " + printCheckDigit.ToString(), debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : hri = " + hri.ToString() + ", rotation = " + rotation.ToString(), debugId);
+
+			int checkResult = checkDrawParameters("drawBarcodeMSI", isMember(typeof(MPosLabelCheckDigitSelection), checkDigitSelection)
+				&& isMember(typeof(MPosLabelHRI), hri) && isMember(typeof(MPosLabelRotation), rotation));
+			if (checkResult != MPosResult.MPOS_SUCCESS)
+			{
+				return checkResult;
+			}
+
+			xPos = Math.Max(xPos, 0);
+			yPos = Math.Max(yPos, 0);
+			narrowWidth = Math.Max(narrowWidth, 1);
+			wideWidth = Math.Max(wideWidth, 1);
+			height = Math.Max(height, 1);
+
+			// Example: B310,20,M,2,5,50,1,1,2,0,'data' followed by CRLF; "M" selects MSI.
+			string printCommand = "B3" + xPos.ToString() + "," + yPos.ToString() + ",M,";
+			printCommand += narrowWidth.ToString() + "," + wideWidth.ToString() + "," + height.ToString() + ",";
+			printCommand += checkDigitSelection.ToString() + "," + (printCheckDigit == true ? "1," : "0,");
+			printCommand += hri.ToString() + "," + rotation.ToString() + ",";
+
+			return await sendDrawCommand("drawBarcodeMSI", printCommand, Encoding.UTF8.GetBytes(data));
 		}
 
 
 		public async Task<int> drawBarcodePlessey(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, bool printCheckDigit, int hri, int rotation)
 		{
-			return await drawBarcode(3, data, xPos, yPos, narrowWidth, wideWidth, height, (printCheckDigit == true ? 1 : 0), hri, rotation);
+			return await drawBarcodePlessey(rotation, hri, data, xPos, yPos, narrowWidth, wideWidth, height, printCheckDigit);
 		}
 
 
 		public async Task<int> drawBarcodeTLC39(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int rowHeightOfMicroPDF417, int narrowWidthOfMicroPDF417, int rotation)
 		{
-			return await drawBarcode(4, data, xPos, yPos, narrowWidth, wideWidth, height, rowHeightOfMicroPDF417, narrowWidthOfMicroPDF417, rotation);
+			return await drawBarcodeTLC39(rotation, data, xPos, yPos, narrowWidth, wideWidth, height, rowHeightOfMicroPDF417, narrowWidthOfMicroPDF417);
 		}
 
 
 		public async Task<int> drawBarcodeRSS(string data, int xPos, int yPos, int barcodeType, int magnification, int separatorHeight, int barcodeHeight, int segmentWidth, int rotation)
 		{
-			return await drawBarcode(5, data, xPos, yPos, barcodeType, magnification, separatorHeight, barcodeHeight, segmentWidth, rotation);
+			return await drawBarcodeRSS(barcodeType, rotation, data, xPos, yPos, magnification, separatorHeight, barcodeHeight, segmentWidth);
 		}
 
 
@@ -69,6 +104,94 @@ namespace Plugin.BravoRia
 		public async Task<int> drawTextDeviceFont(string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool rightToLeft, int alignment)
 		{
 			return await drawText(-2, data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, (reverse == true ? 1 : 0), (bold == true ? 'E' : '\0'), (rightToLeft == true ? 1 : 0), alignment);
+		}
+
+
+		private async Task<int> drawText(int fontType, string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, int reverse, char bold, int rightToLeft, int alignment)
+		{
+			return await drawText(fontType, data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, reverse, bold, '\0', rightToLeft, alignment);
+		}
+
+
+		/// <summary>
+		/// Draws a text line: "V" for the vector font (fontType -1), "T" for the device font (-2).
+		/// The text is encoded in the code page chosen with setTextEncoding.
+		/// </summary>
+		private async Task<int> drawText(int fontType, string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, int reverse, char bold, char italic, int rightToLeft, int alignment)
+		{
+			MPosDebug.WriteLine("LabelPrinterImplementation drawText : START", debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawText : fontType = " + fontType.ToString() + ", data = " + data + ", xPos = " + xPos.ToString() + ", yPos = " + yPos.ToString(), debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawText : fontSelection = " + fontSelection.ToString() + ", fontWidth = " + fontWidth.ToString() + ", fontHeight = " + fontHeight.ToString() + ", rightSpace = " + rightSpace.ToString(), debugId);
+			MPosDebug.WriteLine("LabelPrinterImplementation drawText : rotation = " + rotation.ToString() + ", reverse = " + reverse.ToString() + ", rightToLeft = " + rightToLeft.ToString() + ", alignment = " + alignment.ToString(), debugId);
+
+			int checkResult = checkDrawParameters("drawText", isMember(typeof(MPosLabelRotation), rotation) && isMember(typeof(MPosAlignment), alignment));
+			if (checkResult != MPosResult.MPOS_SUCCESS)
+			{
+				return checkResult;
+			}
+
+			xPos = Math.Max(xPos, 0);
+			yPos = Math.Max(yPos, 0);
+			fontWidth = Math.Max(fontWidth, 1);
+			fontHeight = Math.Max(fontHeight, 1);
+
+			// Example: V10,20,U,25,25,0,0,N,EI,0,1,'text' followed by CRLF. The style field holds the
+			// bold and italic letters that are on, or N when neither is.
+			string style = (bold == '\0' ? "" : bold.ToString()) + (italic == '\0' ? "" : italic.ToString());
+			string printCommand = (fontType == -1 ? "V" : "T") + xPos.ToString() + "," + yPos.ToString() + ",";
+			printCommand += fontSelection.ToString() + "," + fontWidth.ToString() + "," + fontHeight.ToString() + "," + rightSpace.ToString() + ",";
+			printCommand += rotation.ToString() + "," + (reverse == 1 ? "R," : "N,") + (style == "" ? "N" : style) + ",";
+			printCommand += rightToLeft.ToString() + "," + alignment.ToString() + ",";
+
+			return await sendDrawCommand("drawText", printCommand, getEncodedTextData(data));
+		}
+
+
+		/// <summary>
+		/// The checks the draw commands share: MPOS_FAIL_OPENED when the printer is not open,
+		/// MPOS_FAIL_INVALID_PARAMETER when a value is no member of its enum, else MPOS_SUCCESS.
+		/// </summary>
+		private int checkDrawParameters(string name, bool parametersValid)
+		{
+			if (IsOpen == false)
+			{
+				MPosDebug.WriteLine("LabelPrinterImplementation " + name + " : MPOS_FAIL_OPENED", debugId);
+				MPosDebug.WriteLine("LabelPrinterImplementation " + name + " : END", debugId);
+				return MPosResult.MPOS_FAIL_OPENED;
+			}
+			if (parametersValid == false)
+			{
+				MPosDebug.WriteLine("LabelPrinterImplementation " + name + " : MPOS_FAIL_INVALID_PARAMETER", debugId);
+				MPosDebug.WriteLine("LabelPrinterImplementation " + name + " : END", debugId);
+				return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+			}
+			return MPosResult.MPOS_SUCCESS;
+		}
+
+
+		private static bool isMember(Type enumType, int value)
+		{
+			return Enum.GetValues(enumType).Cast<int>().Any(x => x == value);
+		}
+
+
+		/// <summary>
+		/// Sends a draw command line: its fields, then the data between single quotes, then CRLF.
+		/// </summary>
+		private async Task<int> sendDrawCommand(string name, string printCommand, byte[] data)
+		{
+			MPosDebug.WriteLine("LabelPrinterImplementation " + name + " : printCommand = " + printCommand, debugId);
+
+			byte[] printData = MPosConnection.dataCombine(Encoding.ASCII.GetBytes(printCommand + "'"), data, Encoding.ASCII.GetBytes("'\r\n"));
+			int writtenBytes = await MPosConnection.writeAsync(printData, 3, false);
+			MPosDebug.WriteLine("PrinterImplementation " + name + " : written bytes = " + writtenBytes.ToString(), debugId);
+			MPosDebug.WriteLine("PrinterImplementation " + name + " : END", debugId);
+
+			if (writtenBytes <= 0)
+			{
+				return MPosResult.MPOS_FAIL_WRITE;
+			}
+			return MPosResult.MPOS_SUCCESS;
 		}
 
 
