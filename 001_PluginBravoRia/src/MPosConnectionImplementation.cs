@@ -177,9 +177,12 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("ConnectionImplementation writeAsync : DeviceId = " + DeviceId.ToString(), debugId);
             MPosDebug.WriteLine("ConnectionImplementation writeAsync : data length = " + data.Length.ToString(), debugId);
 
+            // The result counts the caller's bytes, so the frame header is left out of it.
+            int headerLength = 0;
             if (CommandMode == MPosCommandMode.Native)
             {
                 var headerData = getMPosHeaderData((uint)data.Length);
+                headerLength = headerData.Length;
                 var cmdData = new byte[data.Length + headerData.Length];
                 Buffer.BlockCopy(headerData, 0, cmdData, 0, headerData.Length);
                 Buffer.BlockCopy(data, 0, cmdData, headerData.Length, data.Length);
@@ -204,14 +207,14 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("ConnectionImplementation writeAsync : Data size to add  (" + data.Length.ToString() + ") bytes", debugId);
                 MPosDebug.WriteLine("ConnectionImplementation writeAsync : stored data size to add  (" + _dataStored.Length.ToString() + ") bytes", this.debugId);
                 MPosDebug.WriteLine("ConnectionImplementation writeAsync : END", this.debugId);
-                return data.Length;
+                return data.Length - headerLength;
             }
 
             await SocketSemaphore.WaitAsync();
             MPosDebug.WriteLine("ConnectionImplementation writeAsync : Semaphore ENTER", this.debugId);
             try
             {
-                writeResult = await writeSocketAsync(data, timeout);
+                writeResult = Math.Max(0, await writeSocketAsync(data, timeout) - headerLength);
             }
             finally
             {

@@ -170,7 +170,7 @@ namespace Plugin.BravoRia
                         // with the same name can be told apart.
                         if (wifiInfo.SystemName != null)
                         {
-                            connectionInfo.Name = Encoding.UTF8.GetString(wifiInfo.SystemName);
+                            connectionInfo.Name = Encoding.UTF8.GetString(wifiInfo.SystemName).TrimEnd('\0');
                             connectionInfo.Name = connectionInfo.Name + "(" + connectionInfo.MacAddress + ")";
                         }
 

@@ -33,6 +33,7 @@ namespace PrinterStandIn
         private readonly List<byte> received = new List<byte>();
         private readonly StringBuilder record = new StringBuilder();
         private readonly List<byte> labelLine = new List<byte>();
+        private int openConnections;
 
         public string Role { get; set; } = "receipt";
         public int Port { get; set; } = 9100;
@@ -47,6 +48,11 @@ namespace PrinterStandIn
         public bool CoverOpen { get; set; }
         public bool PaperEmpty { get; set; }
         public bool PaperNearEnd { get; set; }
+
+        /// <summary>
+        /// The number of TCP connections the library holds open.
+        /// </summary>
+        public int OpenConnections => Volatile.Read(ref openConnections);
 
         /// <summary>
         /// Every byte received, as it came (frame headers included).
@@ -159,6 +165,7 @@ namespace PrinterStandIn
 
         private async Task serve(TcpClient client)
         {
+            Interlocked.Increment(ref openConnections);
             var stream = client.GetStream();
             var pending = new List<byte>();
             var buffer = new byte[65536];
@@ -185,6 +192,7 @@ namespace PrinterStandIn
                 // the connection or the stand-in was closed
             }
             client.Dispose();
+            Interlocked.Decrement(ref openConnections);
         }
 
         /// <summary>
