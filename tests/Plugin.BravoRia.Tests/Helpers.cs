@@ -39,13 +39,35 @@ namespace Plugin.BravoRia.Tests
         /// </summary>
         public static async Task<bool> ReceivedAsync(StandInPrinter standIn, byte[] expected)
         {
-            for (int i = 0; i < 50; i++)
+            for (int i = 0; i < 250; i++)
             {
                 if (IndexOf(standIn.Received, expected) >= 0)
                     return true;
                 await Task.Delay(20);
             }
             return false;
+        }
+
+        /// <summary>
+        /// Waits until the library holds no connection to the stand-in.
+        /// </summary>
+        public static async Task<bool> DisconnectedAsync(StandInPrinter standIn)
+        {
+            for (int i = 0; i < 250 && standIn.OpenConnections > 0; i++)
+                await Task.Delay(20);
+            return standIn.OpenConnections == 0;
+        }
+
+        /// <summary>
+        /// The bytes the stand-in received after the first `before`, once `length` of them have
+        /// come (or 5 s have passed; 200 ms when none are expected).
+        /// </summary>
+        public static async Task<byte[]> SinceAsync(StandInPrinter standIn, int before, int length)
+        {
+            await Task.Delay(length == 0 ? 200 : 0);
+            for (int i = 0; i < 250 && standIn.Received.Length - before < length; i++)
+                await Task.Delay(20);
+            return standIn.Received.Skip(before).ToArray();
         }
 
         public static Task<bool> ReceivedAsync(StandInPrinter standIn, string expected) => ReceivedAsync(standIn, Encoding.ASCII.GetBytes(expected));

@@ -11,9 +11,7 @@ namespace Plugin.BravoRia.Tests
 {
     public class ImageTests
     {
-        private static byte[] afterOpen(PrinterStandIn.StandInPrinter standIn, int before) => standIn.Received.Skip(before).ToArray();
-
-        private static async Task<int> openedAtAsync(PrinterStandIn.StandInPrinter standIn, byte[] lastOpenBytes)
+                private static async Task<int> openedAtAsync(PrinterStandIn.StandInPrinter standIn, byte[] lastOpenBytes)
         {
             Assert.True(await Helpers.ReceivedAsync(standIn, lastOpenBytes));
             return standIn.Received.Length;
@@ -30,8 +28,7 @@ namespace Plugin.BravoRia.Tests
 
             string png = Images.Write(".png", 16, 250, left8Black);
             Assert.Equal(0, await printer.printBitmapFile(png, -2, (int)MPosAlignment.CENTER, 50, false, false));
-            await Task.Delay(100);
-            var sent = afterOpen(standIn, before);
+            var sent = await Helpers.SinceAsync(standIn, before, 3 + 3 * 8 + 250 * 2);
             Assert.Equal(3 + 3 * 8 + 250 * 2, sent.Length);
             Assert.Equal(new byte[] { 0x1B, 0x61, 1, 0x1D, 0x76, 0x30, 0, 2, 0, 100, 0, 0xFF, 0x00 }, sent.Take(13));
             Assert.Equal(new byte[] { 0x1D, 0x76, 0x30, 0, 2, 0, 50, 0 }, sent.Skip(3 + 2 * (8 + 200)).Take(8));
@@ -40,8 +37,7 @@ namespace Plugin.BravoRia.Tests
             before = standIn.Received.Length;
             string jpg = Images.Write(".jpg", 32, 20, (x, y) => (byte)(x < 16 ? 0 : 255));
             Assert.Equal(0, await printer.printBitmapFile(jpg, 16, (int)MPosAlignment.LEFT, 50, false, false));
-            await Task.Delay(100);
-            Assert.Equal(new byte[] { 0x1B, 0x61, 0, 0x1D, 0x76, 0x30, 0, 2, 0, 10, 0, 0xFF, 0x00 }, afterOpen(standIn, before).Take(13));
+            Assert.Equal(new byte[] { 0x1B, 0x61, 0, 0x1D, 0x76, 0x30, 0, 2, 0, 10, 0, 0xFF, 0x00 }, (await Helpers.SinceAsync(standIn, before, 31)).Take(13));
         }
 
         [Fact]
@@ -53,17 +49,15 @@ namespace Plugin.BravoRia.Tests
 
             string white = Images.Write(".bmp", 2048, 1, (x, y) => 255);
             Assert.Equal(0, await printer.printBitmapFile(white, -2, 99, 50, false, true));
-            await Task.Delay(100);
-            Assert.Equal(new byte[] { 0, 0, 0, 0x08, 0x43, 0x52, 0, 0, 0, 0, 0, 0x00, 0x08, 1, 0, 0x00, 0xFF, 0x00, 0x01, 0x08, 0x43, 0x52, 0xFF, 0x00 },
-                afterOpen(standIn, before));
+            var expected = new byte[] { 0, 0, 0, 0x08, 0x43, 0x52, 0, 0, 0, 0, 0, 0x00, 0x08, 1, 0, 0x00, 0xFF, 0x00, 0x01, 0x08, 0x43, 0x52, 0xFF, 0x00 };
+            Assert.Equal(expected, await Helpers.SinceAsync(standIn, before, expected.Length));
 
             string gray = Images.Write(".png", 8, 8, (x, y) => 128);
             before = standIn.Received.Length;
             Assert.Equal(0, await printer.printBitmapFile(gray, -2, 0, 50, false, false));
             Assert.Equal(0, await printer.printBitmapFile(gray, -2, 0, 60, false, false));
             Assert.Equal(0, await printer.printBitmapFile(gray, -2, 0, 70, true, false));
-            await Task.Delay(100);
-            var sent = afterOpen(standIn, before);
+            var sent = await Helpers.SinceAsync(standIn, before, 3 * (3 + 8 + 8));
             Assert.Equal(3 * (3 + 8 + 8), sent.Length);
             Assert.All(sent.Skip(11).Take(8), b => Assert.Equal(0x00, b));
             Assert.All(sent.Skip(19 + 11).Take(8), b => Assert.Equal(0xFF, b));
@@ -95,9 +89,9 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(0, await printer.drawImage(bmp, 10, 20, -2, false, false, 50));
             string gif = Images.Write(".gif", 16, 2, left8Black);
             Assert.Equal(0, await printer.drawImage(gif, 300, 0, -2, true, false, 0));
-            await Task.Delay(100);
-            Assert.Equal(new byte[] { 0x4C, 0x44, 10, 0, 20, 0, 2, 0, 2, 0, 0xFF, 0x00, 0xFF, 0x00, 0x0D, 0x0A,
-                0x4C, 0x43, 0x52, 0, 44, 1, 0, 0, 2, 0, 2, 0, 0xFF, 1, 0x00, 1, 0xFF, 1, 0x00, 1, 0x0D, 0x0A }, afterOpen(standIn, before));
+            var expected = new byte[] { 0x4C, 0x44, 10, 0, 20, 0, 2, 0, 2, 0, 0xFF, 0x00, 0xFF, 0x00, 0x0D, 0x0A,
+                0x4C, 0x43, 0x52, 0, 44, 1, 0, 0, 2, 0, 2, 0, 0xFF, 1, 0x00, 1, 0xFF, 1, 0x00, 1, 0x0D, 0x0A };
+            Assert.Equal(expected, await Helpers.SinceAsync(standIn, before, expected.Length));
         }
 
         [Fact]
@@ -114,9 +108,8 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(0, await printer.drawImage(bitmap, 0, 0, 16, false, false, 50));
             Assert.Equal(1004, await printer.drawImage((object)"not a bitmap", 0, 0, 8, false, false, 50));
             Assert.Equal(1004, await printer.drawImage(bitmap, 0, 0, 0, false, false, 50));
-            await Task.Delay(100);
-            var sent = afterOpen(standIn, before);
-            Assert.Equal(new byte[] { 0x4C, 0x44, 0, 0, 0, 0, 2, 0, 1, 0, 0xFF, 0x00, 0x0D, 0x0A }, sent);
+            var expected = new byte[] { 0x4C, 0x44, 0, 0, 0, 0, 2, 0, 1, 0, 0xFF, 0x00, 0x0D, 0x0A };
+            Assert.Equal(expected, await Helpers.SinceAsync(standIn, before, expected.Length));
         }
 
         [Fact]
@@ -133,8 +126,8 @@ namespace Plugin.BravoRia.Tests
             await Assert.ThrowsAsync<Exception>(() => printer.drawImageFile("label.txt", 50, 0, 0, 16, false, false));
             await Assert.ThrowsAsync<FileNotFoundException>(() => printer.drawImageFile(jpg + ".missing.jpg", 50, 0, 0, 16, false, false));
             Assert.Equal(0, await printer.drawImageFile(jpg, 50, 5, 6, 8, false, false));
-            await Task.Delay(100);
-            Assert.Equal(new byte[] { 0x4C, 0x44, 5, 0, 6, 0, 1, 0, 4, 0, 0xF0, 0xF0, 0xF0, 0xF0, 0x0D, 0x0A }, afterOpen(standIn, before));
+            var expected = new byte[] { 0x4C, 0x44, 5, 0, 6, 0, 1, 0, 4, 0, 0xF0, 0xF0, 0xF0, 0xF0, 0x0D, 0x0A };
+            Assert.Equal(expected, await Helpers.SinceAsync(standIn, before, expected.Length));
         }
     }
 }

@@ -12,13 +12,15 @@ namespace Plugin.BravoRia.Tests
         private static Task<MPosControllerLabelPrinter> openAsync(PrinterStandIn.StandInPrinter standIn) =>
             Helpers.OpenAsync<MPosControllerLabelPrinter>(standIn, MPosDeviceType.LabelPrinter);
 
-        private static async Task<string> linesAfterOpenAsync(PrinterStandIn.StandInPrinter standIn, Func<Task> commands)
+        /// <summary>
+        /// Runs the commands on an open printer and checks the lines the stand-in received.
+        /// </summary>
+        private static async Task expectLinesAsync(PrinterStandIn.StandInPrinter standIn, Func<Task> commands, string expected)
         {
             Assert.True(await Helpers.ReceivedAsync(standIn, "CB@^PI0\r\n"));
             int before = standIn.Received.Length;
             await commands();
-            await Task.Delay(100);
-            return Encoding.Latin1.GetString(standIn.Received.Skip(before).ToArray());
+            Assert.Equal(expected, Encoding.Latin1.GetString(await Helpers.SinceAsync(standIn, before, expected.Length)));
         }
 
         [Fact]
@@ -34,8 +36,7 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(1010, printer.selectInterface((int)MPosInterfaceType.WIFI, "127.0.0.1"));
             Assert.Equal(0, await printer.closeService(0));
             Assert.False(printer.isOpen());
-            await Task.Delay(100);
-            Assert.Equal(0, standIn.OpenConnections);
+            Assert.True(await Helpers.DisconnectedAsync(standIn));
         }
 
         [Fact]
@@ -48,8 +49,7 @@ namespace Plugin.BravoRia.Tests
 
             Assert.Equal(MPosResult.MPOS_FAIL_UNKNOWN, await printer.openService(3));
             Assert.False(printer.isOpen());
-            await Task.Delay(100);
-            Assert.Equal(0, standIn.OpenConnections);
+            Assert.True(await Helpers.DisconnectedAsync(standIn));
             Assert.Equal(1002, await printer.directIO(new byte[] { 1 }));
         }
 
@@ -58,15 +58,14 @@ namespace Plugin.BravoRia.Tests
         {
             using var standIn = Helpers.StartStandIn("label");
             var printer = await openAsync(standIn);
-            string lines = await linesAfterOpenAsync(standIn, async () =>
+            await expectLinesAsync(standIn, async () =>
             {
                 Assert.Equal(0, await printer.directIO(Encoding.ASCII.GetBytes("RAW\r\n")));
                 Assert.Equal(0, await printer.printRawData(Encoding.ASCII.GetBytes("RAW2\r\n")));
                 Assert.Equal(0, await printer.print(2));
                 Assert.Equal(0, await printer.printBuffer(0));
                 Assert.Equal(1000, await printer.directIO(null));
-            });
-            Assert.Equal("RAW\r\nRAW2\r\n^PR2\r\nP1\r\n", lines);
+            }, "RAW\r\nRAW2\r\n^PR2\r\nP1\r\n");
         }
 
         [Fact]
@@ -74,7 +73,7 @@ namespace Plugin.BravoRia.Tests
         {
             using var standIn = Helpers.StartStandIn("label");
             var printer = await openAsync(standIn);
-            string lines = await linesAfterOpenAsync(standIn, async () =>
+            await expectLinesAsync(standIn, async () =>
             {
                 Assert.Equal(0, await printer.setBackFeedOption(true, 5));
                 Assert.Equal(0, await printer.setLength('G', 400, -24, 0));
@@ -94,8 +93,7 @@ namespace Plugin.BravoRia.Tests
                 Assert.Equal(0, await printer.setTextEncoding((int)MPosLabelCodePage.MPOS_LABELCCP_1251));
                 Assert.Equal(1004, await printer.setTextEncoding(1));
                 Assert.Equal(0, await printer.moveStopPosition(true, 3));
-            });
-            Assert.Equal("SF1,5\r\nSL400,0,G,0\r\nSW0\r\nSB1\r\nSS5\r\nSD20\r\nSOT\r\nSA-15\r\nTA100\r\nCUTy,1\r\nSTd\r\nSM10,0\r\n\u0010\u0004\u0004", lines);
+            }, "SF1,5\r\nSL400,0,G,0\r\nSW0\r\nSB1\r\nSS5\r\nSD20\r\nSOT\r\nSA-15\r\nTA100\r\nCUTy,1\r\nSTd\r\nSM10,0\r\n\u0010\u0004\u0004");
         }
 
         [Fact]
@@ -103,7 +101,7 @@ namespace Plugin.BravoRia.Tests
         {
             using var standIn = Helpers.StartStandIn("label");
             var printer = await openAsync(standIn);
-            string lines = await linesAfterOpenAsync(standIn, async () =>
+            await expectLinesAsync(standIn, async () =>
             {
                 Assert.Equal(0, await printer.drawCircle(-5, 10, (int)MPosLabelCircle.MPOS_LABEL_CIRCLE_SIZE2, 9));
                 Assert.Equal(1004, await printer.drawCircle(0, 0, 99, 1));
@@ -114,9 +112,8 @@ namespace Plugin.BravoRia.Tests
                 Assert.Equal(0, await printer.drawTextVectorFont("\u0416", 10, 20, 'U', 25, 0, 2, 1, true, true, true, true, 1));
                 Assert.Equal(0, await printer.drawTextDeviceFont("ab", -3, 4, '3', 1, 1, 0, 0, false, false, false, 0));
                 Assert.Equal(1004, await printer.drawTextDeviceFont("ab", 0, 0, '3', 1, 1, 0, 9, false, false, false, 0));
-            });
-            Assert.Equal("CD0,10,2,4\r\nBD10,20,100,200,B,1\r\nBD0,20,100,200,D\r\n"
-                + "V10,20,U,25,1,2,1,R,EI,1,1,'\u00c6'\r\nT0,4,3,1,1,0,0,N,N,0,0,'ab'\r\n", lines);
+            }, "CD0,10,2,4\r\nBD10,20,100,200,B,1\r\nBD0,20,100,200,D\r\n"
+                + "V10,20,U,25,1,2,1,R,EI,1,1,'\u00c6'\r\nT0,4,3,1,1,0,0,N,N,0,0,'ab'\r\n");
         }
 
         [Fact]
@@ -124,7 +121,7 @@ namespace Plugin.BravoRia.Tests
         {
             using var standIn = Helpers.StartStandIn("label");
             var printer = await openAsync(standIn);
-            string lines = await linesAfterOpenAsync(standIn, async () =>
+            await expectLinesAsync(standIn, async () =>
             {
                 Assert.Equal(0, await printer.drawBarcodeAztec("AZ", 10, 20, 15, true, 23, false, 0, 5, 0));
                 Assert.Equal(0, await printer.drawBarcodeCodaBlock('A', "CB", 10, 20, 2, 5, 50, true, 70, 20));
@@ -139,11 +136,10 @@ namespace Plugin.BravoRia.Tests
                 Assert.Equal(0, await printer.drawBarcodeRSS("RSS", 10, 20, (int)MPosLabelRSSType.MPOS_LABEL_RSS_LIMITED, 12, 3, -1, 30, 0));
                 Assert.Equal(0, await printer.drawBarcodeMaxiCode((int)MPosLabelMaxicodeMode.MPOS_LABEL_MAXICODE_MODE2, "MAXI", 10, 20));
                 Assert.Equal(0, await printer.drawBarcodeDataMatrix(0, "DM", 10, 20, 9, true));
-            });
-            Assert.Equal("B210,20,A,10,1,23,0,1,5,0,'AZ'\r\nB210,20,C,2,5,50,1,62,A,18,0,'CB'\r\nB21,2,C,1,5,50,0,10,E,4,0,'CB2'\r\n"
+            }, "B210,20,A,10,1,23,0,1,5,0,'AZ'\r\nB210,20,C,2,5,50,1,62,A,18,0,'CB'\r\nB21,2,C,1,5,50,0,10,E,4,0,'CB2'\r\n"
                 + "B210,20,B,2,99,33,1,'MP'\r\nB310,20,I,2,1,'IMB'\r\nB210,20,D,2,5,50,1,1,0,2,'1234'\r\nB310,20,C,1,5,50,1,7,0,'C49'\r\n"
                 + "B310,20,M,2,5,50,1,1,2,0,'123'\r\nB30,10,P,2,5,50,1,1,2,'PL'\r\nB310,20,T,2,5,50,255,1,0,'TLC'\r\n"
-                + "B310,20,R,5,10,2,0,22,0,'RSS'\r\nB210,20,M,2,'MAXI'\r\nB210,20,D,4,R,0,'DM'\r\n", lines);
+                + "B310,20,R,5,10,2,0,22,0,'RSS'\r\nB210,20,M,2,'MAXI'\r\nB210,20,D,4,R,0,'DM'\r\n");
         }
 
         [Fact]
@@ -152,7 +148,7 @@ namespace Plugin.BravoRia.Tests
             using var standIn = Helpers.StartStandIn("label");
             var printer = await openAsync(standIn);
             var closed = (MPosControllerLabelPrinter)new MPosDeviceFactoryImplementation().createDevice(MPosDeviceType.LabelPrinter);
-            string lines = await linesAfterOpenAsync(standIn, async () =>
+            await expectLinesAsync(standIn, async () =>
             {
                 foreach (var draw in new Func<MPosControllerLabelPrinter, int, Task<int>>[]
                 {
@@ -175,8 +171,7 @@ namespace Plugin.BravoRia.Tests
                 Assert.Equal(1004, await printer.drawBarcodeMaxiCode(9, "A", 0, 0));
                 Assert.Equal(1010, await closed.drawBarcodeMaxiCode(2, "A", 0, 0));
                 Assert.Equal(1002, await closed.setWidth(1));
-            });
-            Assert.Equal("", lines);
+            }, "");
         }
 
         [Fact]

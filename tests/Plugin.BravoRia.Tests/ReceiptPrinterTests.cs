@@ -35,7 +35,7 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(MPosResultCodes.MPOS_FAIL_OPENED, printer.selectInterface((int)MPosInterfaceType.ETHERNET, "127.0.0.1"));
             Assert.Equal(MPosResultCodes.MPOS_OK, await printer.closeService(0));
             Assert.False(printer.isOpen());
-            Assert.Equal(0, standIn.OpenConnections);
+            Assert.True(await Helpers.DisconnectedAsync(standIn));
         }
 
         [Fact]
@@ -48,8 +48,7 @@ namespace Plugin.BravoRia.Tests
 
             Assert.Equal(MPosResultCodes.MPOS_FAIL_NOT_FOUND, await printer.openService(3));
             Assert.False(printer.isOpen());
-            await Task.Delay(100);
-            Assert.Equal(0, standIn.OpenConnections);
+            Assert.True(await Helpers.DisconnectedAsync(standIn));
         }
 
         [Fact]
