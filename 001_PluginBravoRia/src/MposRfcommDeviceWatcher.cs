@@ -12,8 +12,6 @@ namespace Plugin.BravoRia
     internal class MPosRfcommDevice
     {
         public string Id { get; set; }
-
-        public string Name { get; set; }
     }
 
     internal static class MposRfcommDeviceWatcher
@@ -28,7 +26,7 @@ namespace Plugin.BravoRia
             var selector = RfcommDeviceService.GetDeviceSelector(RfcommServiceId.SerialPort);
             foreach (var info in await DeviceInformation.FindAllAsync(selector))
             {
-                devices.Add(new MPosRfcommDevice() { Id = info.Id, Name = info.Name });
+                devices.Add(new MPosRfcommDevice() { Id = info.Id });
             }
             return devices;
         }

@@ -18,8 +18,6 @@ namespace Windows.Devices.Enumeration
     {
         public string Id { get; internal set; }
 
-        public string Name { get; internal set; }
-
         /// <summary>
         /// Only the RFCOMM serial-port selector finds devices: one per paired device, its id holding
         /// the address in lower case.
@@ -32,7 +30,6 @@ namespace Windows.Devices.Enumeration
                 found.AddRange(Bluetooth.BluetoothDevice.pairedDevices().Select(device => new DeviceInformation
                 {
                     Id = "Bluetooth#RFCOMM#" + device.Address.ToLowerInvariant() + "#SerialPort",
-                    Name = device.Name,
                 }));
             }
             return AsyncOperation.FromResult(found);
@@ -72,7 +69,6 @@ namespace Windows.Devices.Bluetooth
     public enum BluetoothConnectionStatus
     {
         Disconnected = 0,
-        Connected = 1,
     }
 
     public sealed class BluetoothDevice

@@ -7,9 +7,6 @@ namespace ObjCRuntime
 {
     public enum ArgumentSemantic
     {
-        None = -1,
-        Assign = 0,
-        Copy = 1,
         Strong = 2,
     }
 }
