@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using SkiaSharp;
@@ -111,14 +112,9 @@ namespace Windows.Graphics.Imaging
                 var data = new MemoryStream();
                 await Codecs.stream(stream).CopyToAsync(data, token);
                 using var codec = SKCodec.Create(SKData.CreateCopy(data.ToArray()));
-                if (codec == null || !Codecs.Decoders.ContainsValue(codec.EncodedFormat))
+                Guid codecId = codec == null ? default : Codecs.Decoders.FirstOrDefault(pair => pair.Value == codec.EncodedFormat).Key;
+                if (codecId == default)
                     throw new NotSupportedException("No decoder for this image data.");
-                Guid codecId = default;
-                foreach (var pair in Codecs.Decoders)
-                {
-                    if (pair.Value == codec.EncodedFormat)
-                        codecId = pair.Key;
-                }
                 if (decoderId.HasValue && decoderId.Value != codecId)
                     throw new NotSupportedException("The image data does not fit the decoder.");
                 var info = new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul);
