@@ -49,6 +49,14 @@ namespace Foundation
         public ObjCRuntime.ArgumentSemantic ArgumentSemantic { get; }
     }
 
+    /// <summary>
+    /// Binds a member to a native class method (+) instead of an instance method.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property)]
+    public sealed class StaticAttribute : Attribute
+    {
+    }
+
     public class NSObject
     {
     }

@@ -12,7 +12,7 @@ namespace Plugin.BravoRia.iOS
 	{
 		// -(id)initWithTimeout:(float)timeout withRetryCount:(float)retry;
 		[Export ("initWithTimeout:withRetryCount:")]
-		NSObject InitWithTimeout (float timeout, float retry);
+		IntPtr Constructor (float timeout, float retry);
 
 		// -(NSArray *)getBluetoothDevicesList;
 		[Export ("getBluetoothDevicesList")]
@@ -48,18 +48,22 @@ namespace Plugin.BravoRia.iOS
 	interface MPOSControllerDevices
 	{
 		// +(int)openService;
+		[Static]
 		[Export ("openService", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ OpenService ();
 
 		// +(int)closeService;
+		[Static]
 		[Export ("closeService", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ CloseService ();
 
 		// +(int)selectInterface:(NSInteger)interfaceType address:(NSString *)address;
+		[Static]
 		[Export ("selectInterface:address:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ SelectInterface (__MPOS_INTERACE_TYPE_ interfaceType, string address);
 
 		// +(int)selectCommandMode:(int)commandMode;
+		[Static]
 		[Export ("selectCommandMode:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ SelectCommandMode (__MPOS_COMMAND_MODE commandMode);
 	}
@@ -108,62 +112,77 @@ namespace Plugin.BravoRia.iOS
 	interface MPOSControllerPrinter
 	{
 		// +(int)printText:(NSString *)strText;
+		[Static]
 		[Export ("printText:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ PrintText (string strText);
 
 		// +(int)printText:(NSString *)strText fontAttributes:(struct __MPOS_FONT_ATTRIBUTES)fontAttributes;
+		[Static]
 		[Export ("printText:fontAttributes:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ PrintText (string strText, __MPOS_FONT_ATTRIBUTES fontAttributes);
 
 		// +(int)printBitmapWithPath:(NSString *)path width:(NSInteger)width level:(NSInteger)level;
+		[Static]
 		[Export ("printBitmapWithPath:width:level:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ PrintBitmapWithPath (string path, nint width, nint level);
 
 		// +(int)printBitmapWithUIImage:(UIImage *)uiImage width:(NSInteger)width level:(NSInteger)level;
+		[Static]
 		[Export ("printBitmapWithUIImage:width:level:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ PrintBitmapWithUIImage (UIImage uiImage, nint width, nint level);
 
 		// +(int)directIO:(NSData *)data;
+		[Static]
 		[Export ("directIO:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ DirectIO (NSData data);
 
 		// +(int)print1DBarcode:(NSString *)data symbology:(NSInteger)symbology height:(NSInteger)height barWidth:(NSInteger)barWidth alignment:(NSInteger)alignment textPosition:(NSInteger)textPosition;
+		[Static]
 		[Export ("print1DBarcode:symbology:height:barWidth:alignment:textPosition:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ Print1DBarcode (string data, nint symbology, nint height, nint barWidth, nint alignment, nint textPosition);
 
 		// +(int)printPDF417:(NSString *)data symbol:(NSInteger)symbol alignment:(NSInteger)alignment columnNumber:(NSInteger)columnNumber rowNumber:(NSInteger)rowNumber moduleWidth:(NSInteger)moduleWidth moduleHeight:(NSInteger)moduleHeight eccLevel:(NSInteger)eccLevel;
+		[Static]
 		[Export ("printPDF417:symbol:alignment:columnNumber:rowNumber:moduleWidth:moduleHeight:eccLevel:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ PrintPDF417 (string data, nint symbol, nint alignment, nint columnNumber, nint rowNumber, nint moduleWidth, nint moduleHeight, nint eccLevel);
 
 		// +(int)printQRCode:(NSString *)data model:(NSInteger)model alignment:(NSInteger)alignment moduleSize:(NSInteger)moduleSize eccLevel:(NSInteger)eccLevel;
+		[Static]
 		[Export ("printQRCode:model:alignment:moduleSize:eccLevel:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ PrintQRCode (string data, nint model, nint alignment, nint moduleSize, nint eccLevel);
 
 		// +(int)setPagemode:(NSInteger)mode;
+		[Static]
 		[Export ("setPagemode:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ SetPagemode (nint mode);
 
 		// +(int)setPagemodeDirection:(NSInteger)direction;
+		[Static]
 		[Export ("setPagemodeDirection:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ SetPagemodeDirection (nint direction);
 
 		// +(int)setPagemodePosition:(NSInteger)x y:(NSInteger)y;
+		[Static]
 		[Export ("setPagemodePosition:y:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ SetPagemodePosition (nint x, nint y);
 
 		// +(int)setPagemodePrintArea:(NSInteger)x y:(NSInteger)y width:(NSInteger)width height:(NSInteger)height;
+		[Static]
 		[Export ("setPagemodePrintArea:y:width:height:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ SetPagemodePrintArea (nint x, nint y, nint width, nint height);
 
 		// +(int)setTransaction:(int)mode;
+		[Static]
 		[Export ("setTransaction:", ArgumentSemantic.Strong)]
 		__MPOS_RESULTS_ SetTransaction (__MPOS_TRANSACTION mode);
 
 		// +(enum MPOS_PRINTER_STATUS)checkPrinterStatus;
+		[Static]
 		[Export ("checkPrinterStatus", ArgumentSemantic.Strong)]
 		MPOS_PRINTER_STATUS checkPrinterStatus ();
 
 		// +(NSString *)PrinterModelName;
+		[Static]
 		[Export ("PrinterModelName", ArgumentSemantic.Strong)]
 		string PrinterModelName { get; }
 	}
