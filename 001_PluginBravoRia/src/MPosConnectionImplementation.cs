@@ -488,7 +488,7 @@ namespace Plugin.BravoRia
 
                 _dataStored = newDataBuffer;
             } else {
-                _dataStored = data;
+                _dataStored = (data != null && CommandMode == MPosCommandMode.Native & addHeaer) ? dataCombine(getMPosHeaderData((uint)data.Length), data) : data;
             }
             MPosDebug.WriteLine("setBufferStored : current buffer size = " + (_dataStored?.Length ?? 0).ToString(), debugId);
 

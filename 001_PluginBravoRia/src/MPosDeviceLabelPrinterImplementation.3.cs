@@ -407,8 +407,8 @@ namespace Plugin.BravoRia
                                               bool isCompress, bool isDithering, int brightness)
         {
             // Unlike the bitmap overload, this one starts at 0. No open check is made here, and a
-            // swallowed exception or a null command still returns 0. Only a failed write changes
-            // it, to 1000.
+            // null command still returns 0. A failed write, missing pixel data or a swallowed
+            // exception changes it to 1000.
             int outputResult = 0;
             Guid encoderId = Windows.Graphics.Imaging.BitmapEncoder.BmpEncoderId;
             uint[] outputSize = new uint[2];
@@ -421,9 +421,10 @@ namespace Plugin.BravoRia
                 // the HRESULTs that are rethrown below.
                 Windows.Storage.StorageFile saFile =
                     await Windows.Storage.StorageFile.GetFileFromPathAsync(filePath);
+                using Windows.Storage.Streams.IRandomAccessStream saStream =
+                    await saFile.OpenAsync(Windows.Storage.FileAccessMode.Read);
                 Windows.Graphics.Imaging.BitmapDecoder bmpDecoder =
-                    await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(
-                    await saFile.OpenAsync(Windows.Storage.FileAccessMode.Read));
+                    await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(saStream);
 
                 // Get the size of the data to print and pixelated image data.
                 byte[] pixelData =
@@ -435,8 +436,9 @@ namespace Plugin.BravoRia
                 {
                     saFile = null;
                     pixelData = null;
+                    outputResult = 1000;
                 }
-                if (isCompress)
+                else if (isCompress)
                 {
                     labelDt = MPosImagePrintCommand.getLabelRleCmd(
                                 pixelData,
@@ -479,7 +481,8 @@ namespace Plugin.BravoRia
                 Abstractions.MPosDebug.WriteLine(
                     "PrinterImplementation drawImage : END");
                 // Access denied and file not found are passed up to the caller. Every other
-                // exception is logged and swallowed.
+                // exception is logged and swallowed, and the call reports 1000.
+                outputResult = 1000;
                 if (e.HResult == unchecked((int)0x80070005))
                 {
                     throw e;

@@ -539,11 +539,11 @@ namespace Plugin.BravoRia
             {
                 printCommand = printCommand + "0,";
             }
-            // Check digit selection, rotation and HRI have already been checked against their
+            // Check digit selection, HRI and rotation have already been checked against their
             // enums, so they are sent as given.
             printCommand = printCommand + checkDigitSelection.ToString() + ",";
-            printCommand = printCommand + rotation.ToString() + ",";
             printCommand = printCommand + hri.ToString() + ",";
+            printCommand = printCommand + rotation.ToString() + ",";
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeITF : printCommand = " + printCommand, debugId);
 

@@ -287,6 +287,11 @@ namespace Plugin.BravoRia
 					int.TryParse(ex.StackTrace.Substring(indexOfLineNumber + ":line ".Length), out lineNumber);
 				}
 				MPosDebug.WriteLine("LabelPrinterImplementation openService : lineNumber = " + lineNumber, this.debugId);
+				if (MPosConnection != null)
+				{
+					await MPosConnection.closeAsync(3000);
+					MPosConnection = null;
+				}
 			}
 
 			MPosDebug.WriteLine("LabelPrinterImplementation openService : END", this.debugId);

@@ -161,6 +161,11 @@ namespace Plugin.BravoRia
                     int.TryParse(lineNumberText, out lineNumber);
                 }
                 MPosDebug.WriteLine("PrinterImplementation openService : lineNumber = " + lineNumber.ToString(), debugId);
+                if (MPosConnection != null)
+                {
+                    await MPosConnection.closeAsync();
+                    MPosConnection = null;
+                }
             }
 
             MPosDebug.WriteLine("PrinterImplementation openService : END", debugId);
@@ -177,6 +182,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("PrinterImplementation closeService : START", debugId);
             IsOpen = false;
+            AsbEnable = false;
 
             if (MPosConnection != null)
             {
@@ -479,7 +485,7 @@ namespace Plugin.BravoRia
 
             // Example: "{C1234" has length 6, so it is packed to '{','C',12,34 and
             // attributeCmd[18] becomes 4.
-            if ((data.Substring(0, 2).CompareTo("{C") == 0) && int.TryParse(data.Substring(2, data.Length - 2), out iValue) && ((data.Length % 2) == 0))
+            if ((data.Substring(0, 2).CompareTo("{C") == 0) && data.Substring(2, data.Length - 2).All(c => c >= '0' && c <= '9') && ((data.Length % 2) == 0))
             {
                 originalCodeData = Encoding.ASCII.GetBytes(data); //Encoding.ASCII : 0x30~0x39
 
@@ -1302,7 +1308,7 @@ namespace Plugin.BravoRia
 
             barcodeAttribute[5] = (byte)width;
             if (barcodeAttribute[5] < 1) barcodeAttribute[5] = 1;
-            else if (barcodeAttribute[5] > 7) barcodeAttribute[5] = 6;
+            else if (barcodeAttribute[5] > 6) barcodeAttribute[5] = 6;
 
             barcodeAttribute[8] = (byte)height;
             if (barcodeAttribute[8] < 1) barcodeAttribute[8] = 1;
@@ -1393,9 +1399,10 @@ namespace Plugin.BravoRia
                                 continue;
 
                             // An optional '|' right after ESC is skipped, so "ESC|bC" and "ESCbC"
-                            // behave alike.
-                            var strTemp = (str.Substring(0, 1).CompareTo("|") == 0) ? str.Substring(1, str.Length - 1) : str;
-                            tempData = getEscapeCharCmd(ref strTemp);
+                            // behave alike. Text before the first ESC is sent as it is.
+                            var afterEsc = (parsedData != null) || (data[0] == (char)27);
+                            var strTemp = (afterEsc && str.Substring(0, 1).CompareTo("|") == 0) ? str.Substring(1, str.Length - 1) : str;
+                            tempData = afterEsc ? getEscapeCharCmd(ref strTemp) : null;
                             encodedText = getEncodedTextData(strTemp);
 
                             // Command and text bytes of each part are appended in order: command

@@ -316,7 +316,7 @@ namespace Plugin.BravoRia
                             pixelImg[(4 * ((x + 1) + dwWidth * y)) + r] = (byte)255;
                     }
 
-                    if (y + 1 < dwHeight && x - 1 > 0)
+                    if (y + 1 < dwHeight && x - 1 >= 0)
                     {
                         dither_val = (float)((3.0 / 16) * quant_error);
                         pixel_val = pixelImg[(4 * ((x - 1) + dwWidth * (y + 1))) + r] + dither_val;

@@ -86,6 +86,10 @@ namespace Plugin.BravoRia.Tests
             int before = await openedAtAsync(standIn, System.Text.Encoding.ASCII.GetBytes("CB@^PI0\r\n"));
 
             string bmp = Images.Write(".bmp", 16, 2, left8Black);
+            string text = Path.Combine(Path.GetTempPath(), "bravoria-test-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllText(text, "not a picture");
+            Assert.Equal(1000, await printer.drawImage(text, 10, 20, -2, false, false, 50));
+            Assert.Equal(1000, await printer.drawImage(bmp, 10, 20, 0, false, false, 50));
             Assert.Equal(0, await printer.drawImage(bmp, 10, 20, -2, false, false, 50));
             string gif = Images.Write(".gif", 16, 2, left8Black);
             Assert.Equal(0, await printer.drawImage(gif, 300, 0, -2, true, false, 0));

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Plugin.BravoRia.Abstractions;
@@ -51,6 +53,35 @@ namespace Plugin.BravoRia.Tests
             Assert.False(printer.isOpen());
             Assert.True(await Helpers.DisconnectedAsync(standIn));
             Assert.Equal(1002, await printer.directIO(new byte[] { 1 }));
+        }
+
+        [Fact]
+        public async Task AShortReplyLeavesItClosedAndDisconnected()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var printer = new MPosDeviceFactoryImplementation().createDevice(MPosDeviceType.LabelPrinter);
+                printer.selectInterface((int)MPosInterfaceType.WIFI, "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+                printer.selectCommandMode((int)MPosCommandMode.Native);
+                var open = printer.openService(3);
+                using var client = await listener.AcceptTcpClientAsync();
+                var stream = client.GetStream();
+                var buffer = new byte[256];
+                await stream.ReadAsync(buffer);
+                await stream.WriteAsync(new byte[] { 0x0A });
+
+                Assert.Equal(MPosResult.MPOS_FAIL_UNKNOWN, await open);
+                Assert.False(printer.isOpen());
+                var closed = stream.ReadAsync(buffer).AsTask();
+                Assert.Equal(closed, await Task.WhenAny(closed, Task.Delay(5000)));
+                Assert.Equal(0, await closed);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]
@@ -137,7 +168,7 @@ namespace Plugin.BravoRia.Tests
                 Assert.Equal(0, await printer.drawBarcodeMaxiCode((int)MPosLabelMaxicodeMode.MPOS_LABEL_MAXICODE_MODE2, "MAXI", 10, 20));
                 Assert.Equal(0, await printer.drawBarcodeDataMatrix(0, "DM", 10, 20, 9, true));
             }, "B210,20,A,10,1,23,0,1,5,0,'AZ'\r\nB210,20,C,2,5,50,1,62,A,18,0,'CB'\r\nB21,2,C,1,5,50,0,10,E,4,0,'CB2'\r\n"
-                + "B210,20,B,2,99,33,1,'MP'\r\nB310,20,I,2,1,'IMB'\r\nB210,20,D,2,5,50,1,1,0,2,'1234'\r\nB310,20,C,1,5,50,1,7,0,'C49'\r\n"
+                + "B210,20,B,2,99,33,1,'MP'\r\nB310,20,I,2,1,'IMB'\r\nB210,20,D,2,5,50,1,1,2,0,'1234'\r\nB310,20,C,1,5,50,1,7,0,'C49'\r\n"
                 + "B310,20,M,2,5,50,1,1,2,0,'123'\r\nB30,10,P,2,5,50,1,1,2,'PL'\r\nB310,20,T,2,5,50,255,1,0,'TLC'\r\n"
                 + "B310,20,R,5,10,2,0,22,0,'RSS'\r\nB210,20,M,2,'MAXI'\r\nB210,20,D,4,R,0,'DM'\r\n");
         }

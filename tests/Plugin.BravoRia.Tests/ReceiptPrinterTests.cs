@@ -77,6 +77,9 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(0, await printer.printText("caf\u00e9", attribute));
             Assert.True(await Helpers.ReceivedAsync(standIn, bytes(0x1B, 'a', 1, 0x1B, 'M', 0, 0x1B, 'E', 1, 0x1B, '-', 1, 0x1D, 'B', 0, 0x1D, '!', 1, "caf", 0x82)));
 
+            Assert.Equal(0, await printer.printText("No|\u001b|bCx", null));
+            Assert.True(await Helpers.ReceivedAsync(standIn, bytes("No|", 0x1B, 'E', 1, "x")));
+
             Assert.Equal(0, await printer.printText(new byte[] { 0x41, 0x42 }, new MPosFontAttribute { Reverse = true }));
             Assert.True(await Helpers.ReceivedAsync(standIn, bytes(0x1D, 'B', 1, 0x1D, '!', 0, "AB")));
         }
@@ -87,8 +90,8 @@ namespace Plugin.BravoRia.Tests
             using var standIn = Helpers.StartStandIn();
             var printer = await Helpers.OpenAsync<MPosControllerPrinter>(standIn, MPosDeviceType.ReceiptPrinter);
 
-            Assert.Equal(0, await printer.print1DBarcode("{C1234", (int)MPos1dCodeType.CODE128, 2, 50, (int)MPosAlignment.CENTER, (int)MPosBarcodeTextPosition.HRI_BELOW_BARCODE));
-            Assert.True(await Helpers.ReceivedAsync(standIn, bytes(0x1B, 0x61, 1, 0x1D, 0x77, 2, 0x1D, 0x68, 50, 0x1D, 0x48, 2, 0x1D, 0x66, 0, 0x1D, 0x6B, 0x49, 4, "{C", 12, 34)));
+            Assert.Equal(0, await printer.print1DBarcode("{C123456789012", (int)MPos1dCodeType.CODE128, 2, 50, (int)MPosAlignment.CENTER, (int)MPosBarcodeTextPosition.HRI_BELOW_BARCODE));
+            Assert.True(await Helpers.ReceivedAsync(standIn, bytes(0x1B, 0x61, 1, 0x1D, 0x77, 2, 0x1D, 0x68, 50, 0x1D, 0x48, 2, 0x1D, 0x66, 0, 0x1D, 0x6B, 0x49, 8, "{C", 12, 34, 56, 78, 90, 12)));
 
             Assert.Equal(0, await printer.printQRCode("hello", (int)MPos2dCodeType.QR_CODE_MODEL2, (int)MPosAlignment.LEFT, 4, (int)MPosQRCodeECCLevel.M));
             Assert.True(await Helpers.ReceivedAsync(standIn, bytes(0x1D, 0x28, 0x6B, 4, 0, 0x31, 0x41, 0x32, 0, 0x1D, 0x28, 0x6B, 3, 0, 0x31, 0x43, 4,
@@ -149,9 +152,12 @@ namespace Plugin.BravoRia.Tests
             await Task.Delay(200);
             Assert.Equal(-1, Helpers.IndexOf(standIn.Received, bytes("page")));
 
+            int before = standIn.Raw.Length;
             Assert.Equal(0, await printer.setPagemode((int)MPosPageMode.MPOS_PAGEMODE_OUT));
             Assert.True(await Helpers.ReceivedAsync(standIn, bytes(0x1B, 0x4C, 0x1B, 0x57, 0, 0, 0, 0, 44, 1, 200, 0, 0x1B, 0x54, 1,
                 0x1B, 0x24, 10, 0, 0x1D, 0x24, 40, 0, "page", 0x0C)));
+            // Every held block, ESC L first, keeps its own frame inside the one sent.
+            Assert.Equal(bytes("MPOS", 255, 255, 255, 255, 2, 0, 0, 0, 0x1B, 0x4C), standIn.Raw.Skip(before + 12).Take(14));
         }
 
         [Fact]
@@ -202,8 +208,14 @@ namespace Plugin.BravoRia.Tests
             Assert.Equal(0, printer.asbEnable(true));
             Assert.Equal(reported.Task, await Task.WhenAny(reported.Task, Task.Delay(5000)));
             Assert.Equal(2u, await reported.Task);
-            printer.asbEnable(false);
+
+            int events = 0;
+            printer.statusUpdateEvent += status => events++;
+            Assert.Equal(0, await printer.closeService(0));
             await Task.Delay(1500);
+            int afterClose = events;
+            await Task.Delay(1000);
+            Assert.Equal(afterClose, events);
         }
 
         [Fact]
