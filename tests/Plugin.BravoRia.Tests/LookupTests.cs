@@ -14,7 +14,7 @@ namespace Plugin.BravoRia.Tests
 
         private static async Task<int> refreshAsync(MPosInterfaceType type, Func<Task> duringSearch = null)
         {
-            var refresh = MposLookupImplementation.Instance.refreshDeivcesList((int)type, 1);
+            var refresh = MposLookupImplementation.Instance.refreshDeivcesList((int)type, 2);
             if (duringSearch != null)
                 await duringSearch();
             int result = await refresh;
@@ -41,13 +41,15 @@ namespace Plugin.BravoRia.Tests
         {
             using var standIn = Helpers.StartStandIn(discovery: true, setUp: s => { s.Mac = mac; s.Name = "Stand-in"; });
 
-            Assert.Equal(0, await refreshAsync(MPosInterfaceType.WIFI, async () =>
+            // The search socket is bound before refreshDeivcesList returns, so the records are
+            // sent at once rather than after a delay that a slow machine could stretch past the search.
+            Assert.Equal(0, await refreshAsync(MPosInterfaceType.WIFI, () =>
             {
-                await Task.Delay(300);
                 using var again = new UdpClient();
                 again.Send(standIn.WifiRecord(), new IPEndPoint(IPAddress.Loopback, 9000));
                 var other = new PrinterStandIn.StandInPrinter { Mac = "00:00:00:00:00:01", Name = "Other" };
                 again.Send(other.WifiRecord(), new IPEndPoint(IPAddress.Loopback, 9000));
+                return Task.CompletedTask;
             }));
 
             var devices = MposLookupImplementation.Instance.getDeviceList((int)MPosInterfaceType.WIFI);
