@@ -1,4 +1,4 @@
-// Plain stand-in for the Xamarin.iOS types the binding definitions of 002_Plugin use
+// Plain stand-in for the Xamarin.iOS types the binding definitions of Plugin.BravoRia.iOS use
 // (Foundation, ObjCRuntime, UIKit): Xamarin.iOS and the native library can't be had on Linux, so
 // the definitions only compile against these; nothing here calls into Objective-C.
 using System;
