@@ -28,7 +28,7 @@ namespace Plugin.BravoRia.Abstractions
 
         Task<int> writeAsync(byte[] data, uint timeout = 3, bool isStatusCmd = false);
 
-        void setBufferStored(byte[] data, bool addHeaer = true);
+        void setBufferStored(byte[] data, bool addHeader = true);
 
         byte[] getBufferStored();
 

@@ -251,7 +251,7 @@ namespace Plugin.BravoRia
 			try
 			{
                 Socket = new StreamSocket();
-                Socket.Control.OutboundBufferSizeInBytes = (uint)1024;
+                Socket.Control.OutboundBufferSizeInBytes = 1024;
 
                 MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : SocketSemaphore BEFORE ENTER", this.debugId);
                 await SocketSemaphore.WaitAsync();
@@ -372,20 +372,20 @@ namespace Plugin.BravoRia
 					while (restCount > 0)
 					{
 						byte[] subData = null;
-						int nTemp = 0;
+						int chunkLength = 0;
 
 						MPosDebug.WriteLine("ConnectionImplementation writeSocketAsync : nRestCount = " + restCount.ToString(), debugId);
 
 						if (restCount > chunkSize)
 						{
-							nTemp = chunkSize;
+							chunkLength = chunkSize;
 						}
 						else
 						{
-							nTemp = restCount;
+							chunkLength = restCount;
 						}
-						subData = new byte[nTemp];
-						Buffer.BlockCopy(data, subIdx, subData, 0, nTemp);
+						subData = new byte[chunkLength];
+						Buffer.BlockCopy(data, subIdx, subData, 0, chunkLength);
 
 						using (var cts = new CancellationTokenSource())
 						{
@@ -454,7 +454,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("ConnectionImplementation closeSocket : END", this.debugId);
             return true;
         }
-        public void setBufferStored(byte[] data, bool addHeaer = true)
+        public void setBufferStored(byte[] data, bool addHeader = true)
 		{
             if (_dataStored != null) 
             {
@@ -470,7 +470,7 @@ namespace Plugin.BravoRia
 
                 byte[] headerData = null;
                 byte[] cmdData = null;
-                if (CommandMode == MPosCommandMode.Native & addHeaer)
+                if (CommandMode == MPosCommandMode.Native & addHeader)
                 {
                     headerData = getMPosHeaderData((uint)data.Length);
                     cmdData = new byte[data.Length + headerData.Length];
@@ -488,7 +488,7 @@ namespace Plugin.BravoRia
 
                 _dataStored = newDataBuffer;
             } else {
-                _dataStored = (data != null && CommandMode == MPosCommandMode.Native & addHeaer) ? dataCombine(getMPosHeaderData((uint)data.Length), data) : data;
+                _dataStored = (data != null && CommandMode == MPosCommandMode.Native & addHeader) ? dataCombine(getMPosHeaderData((uint)data.Length), data) : data;
             }
             MPosDebug.WriteLine("setBufferStored : current buffer size = " + (_dataStored?.Length ?? 0).ToString(), debugId);
 

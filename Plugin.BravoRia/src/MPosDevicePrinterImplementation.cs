@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Windows.Storage;
 using Windows.Storage.Streams;
 using Windows.Graphics.Imaging;
-using System.Collections.Generic;
 
 namespace Plugin.BravoRia
 {
@@ -121,7 +120,7 @@ namespace Plugin.BravoRia
                 {
                     // GS I B asks the printer for its identification string; the reply is read
                     // straight after.
-                    await MPosConnection.writeAsync(new byte[] { (byte)0x1d, (byte)0x49, (byte)0x42 });
+                    await MPosConnection.writeAsync(new byte[] { 0x1d, 0x49, 0x42 });
 
                     byte[] readData = await MPosConnection.readAsync();
                     if (readData != null)
@@ -295,49 +294,49 @@ namespace Plugin.BravoRia
 
                 // The "hC" tokens set only the height nibble of GS ! n. 16 per step: 2x is 16 and
                 // 8x is 112.
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)0 };  //GS ! n
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 0 };  //GS ! n
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("2hC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)16 }; // GS ! n   <= 2x normal height
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 16 }; // GS ! n   <= 2x normal height
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("3hC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)32 }; // GS ! n   <= 3x normal height
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 32 }; // GS ! n   <= 3x normal height
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("4hC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)48 }; // GS ! n   <= 4x normal height
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 48 }; // GS ! n   <= 4x normal height
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("5hC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)64 }; // GS ! n   <= 5x normal height
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 64 }; // GS ! n   <= 5x normal height
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("6hC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)80 }; // GS ! n   <= 6x normal height
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 80 }; // GS ! n   <= 6x normal height
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("7hC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)96 }; // GS ! n   <= 7x normal height
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 96 }; // GS ! n   <= 7x normal height
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("8hC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)112 }; // GS ! n   <= 8x normal height
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 112 }; // GS ! n   <= 8x normal height
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("1vC") == 0)
             {
@@ -350,43 +349,43 @@ namespace Plugin.BravoRia
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)1 };  // GS ! n   <= double-width
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 1 };  // GS ! n   <= double-width
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("3vC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)2 };  // GS ! n   <= 3x normal width
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 2 };  // GS ! n   <= 3x normal width
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("4vC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)3 };  // GS ! n   <= 4x normal width
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 3 };  // GS ! n   <= 4x normal width
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("5vC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)4 };  // GS ! n   <= 5x normal width
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 4 };  // GS ! n   <= 5x normal width
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("6vC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)5 };  // GS ! n   <= 6x normal width
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 5 };  // GS ! n   <= 6x normal width
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("7vC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)6 };  // GS ! n   <= 7x normal width
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 6 };  // GS ! n   <= 7x normal width
             }
             else if (data.Substring(0, ((data.Length >= 3) ? 3 : data.Length)).CompareTo("8vC") == 0)
             {
                 data = (data.Length == 3) ? "" : data.Substring(3, data.Length - 3);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)7 };  // GS ! n   <= 8x normal width
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 7 };  // GS ! n   <= 8x normal width
             }
             else if (data.Substring(0, ((data.Length >= 2) ? 2 : data.Length)).CompareTo("aM") == 0)
             {
@@ -441,19 +440,19 @@ namespace Plugin.BravoRia
             {
                 data = (data.Length == 2) ? "" : data.Substring(2, data.Length - 2);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)0 };  // GS ! n    <= normal size
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 0 };  // GS ! n    <= normal size
             }
             else if (data.Substring(0, ((data.Length >= 2) ? 2 : data.Length)).CompareTo("2C") == 0)
             {
                 data = (data.Length == 2) ? "" : data.Substring(2, data.Length - 2);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)16 }; // GS ! n    <= 2x normal height
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 16 }; // GS ! n    <= 2x normal height
             }
             else if (data.Substring(0, ((data.Length >= 2) ? 2 : data.Length)).CompareTo("3C") == 0)
             {
                 data = (data.Length == 2) ? "" : data.Substring(2, data.Length - 2);
 
-                return new byte[] { MPosCommandBytes.GS, (byte)'!', (byte)1 }; // GS ! n   <= double-width
+                return new byte[] { MPosCommandBytes.GS, (byte)'!', 1 }; // GS ! n   <= double-width
             }
             /*
              * below bytes for normal printText without attribute
@@ -693,7 +692,7 @@ namespace Plugin.BravoRia
                 {
                     // GS a with 0xff asks the printer to send status on its own whenever it
                     // changes; printerStatusTask reads those reports.
-                    MPosConnection.writeAsync(new byte[] { (byte)0x1d, (byte)0x61, (byte)0xff }, 3);
+                    MPosConnection.writeAsync(new byte[] { 0x1d, 0x61, 0xff }, 3);
                     printerStatusTask();
                 });
             }
@@ -1701,7 +1700,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("PrinterImplementation selectCommandMode : START", debugId);
             MPosDebug.WriteLine("PrinterImplementation selectCommandMode : commandMode = " + commandMode.ToString(), debugId);
-            if (Enumerable.Any((IEnumerable<int>)Enum.GetValues(typeof(MPosCommandMode)).Cast<int>(), x => x == commandMode))
+            if (Enum.GetValues(typeof(MPosCommandMode)).Cast<int>().Any(x => x == commandMode))
             {
                 CommandMode = (MPosCommandMode)commandMode;
                 MPosDebug.WriteLine("PrinterImplementation selectCommandMode : END", debugId);
@@ -1962,7 +1961,7 @@ namespace Plugin.BravoRia
             }
 
             MPosDebug.WriteLine("PrinterImplementation setTransaction : setPagemode = " + pageMode.ToString());
-            if (((IEnumerable<int>)Enum.GetValues(typeof(MPosPageMode)).Cast<int>()).Any(x => x == pageMode) == false)
+            if (Enum.GetValues(typeof(MPosPageMode)).Cast<int>().Any(x => x == pageMode) == false)
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemode : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("PrinterImplementation setPagemode : END");
@@ -2056,8 +2055,8 @@ namespace Plugin.BravoRia
             byte[] printArea = new byte[10];
 
             //ESC W xL xH yL yH dxL dxH dyL dyH (set print area(page mode))
-            printArea[0] = (byte)0x1B;
-            printArea[1] = (byte)0x57;
+            printArea[0] = 0x1B;
+            printArea[1] = 0x57;
             // Each value is two bytes, low first, e.g. x = 300 gives 44 and 1.
             printArea[2] = (byte)(x % 256);
             printArea[3] = (byte)(x / 256);
@@ -2097,7 +2096,7 @@ namespace Plugin.BravoRia
                 throw new Exception("NOT IN PAGE MODE");
             }
 
-            byte[] directionCmd = new byte[] { 0x1B, 0x54, (byte)0 };
+            byte[] directionCmd = new byte[] { 0x1B, 0x54, 0 };
 
             switch ((MPosPageModeDirection)direction)
             {
@@ -2142,14 +2141,12 @@ namespace Plugin.BravoRia
 
             byte[] posCmd = new byte[] { 0x1B, 0x24, 0, 0, 0x1D, 0x24, 0, 0 };
 
-            var xMode = x;
-            var yMode = y;
-            posCmd[2] = (byte)(xMode % 256);
-            posCmd[3] = (byte)(xMode / 256);
+            posCmd[2] = (byte)(x % 256);
+            posCmd[3] = (byte)(x / 256);
             // y is doubled before it is split into bytes, e.g. y = 100 gives 200, so the bytes are
             // 200 and 0.
-            posCmd[6] = (byte)((yMode * 2 % 256));
-            posCmd[7] = (byte)((yMode * 2 / 256));
+            posCmd[6] = (byte)(y * 2 % 256);
+            posCmd[7] = (byte)(y * 2 / 256);
 
             MPosConnection.setBufferStored(posCmd, true);
 
@@ -2179,16 +2176,16 @@ namespace Plugin.BravoRia
             }
 
             MPosDebug.WriteLine("PrinterImplementation setTransaction : transactionMode = " + transactionMode.ToString(), debugId);
-            if (((IEnumerable<int>)Enum.GetValues(typeof(MPosTransactionMode)).Cast<int>()).Any(x => x == transactionMode) == false)
+            if (Enum.GetValues(typeof(MPosTransactionMode)).Cast<int>().Any(x => x == transactionMode) == false)
             {
                 MPosDebug.WriteLine("PrinterImplementation setTransaction : MPOS_FAIL_INVALID_PARAMETER", debugId);
                 MPosDebug.WriteLine("PrinterImplementation setTransaction : END", debugId);
                 return MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
             }
 
-            var TransactionInOut = Convert.ToBoolean(transactionMode);
+            var transactionModeIn = Convert.ToBoolean(transactionMode);
 
-            if (TransactionInOut == true)
+            if (transactionModeIn == true)
             {
                 if (MPosConnection.PageModeInOut == true)
                 {
@@ -2204,8 +2201,8 @@ namespace Plugin.BravoRia
                 }
             }
 
-            TransactionModeInOut = TransactionInOut;
-            MPosConnection.TransactionModeInOut = TransactionInOut;
+            TransactionModeInOut = transactionModeIn;
+            MPosConnection.TransactionModeInOut = transactionModeIn;
 
             // On entry nothing is sent, and the connection holds later writes until the mode is
             // left.

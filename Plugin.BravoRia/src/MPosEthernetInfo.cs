@@ -16,7 +16,7 @@ namespace Plugin.BravoRia
         public byte Baudrate { get; set; }
         public byte[] FwVer { get; set; }
         public byte Dhcp { get; set; }
-        public byte[] I_activeTime { get; set; }
+        public byte[] InactivityTime { get; set; }
         public byte Http { get; set; }
         
         public MPosEthernetInfo(byte[] data) 
@@ -30,7 +30,7 @@ namespace Plugin.BravoRia
             Gateway = new byte[4];
             Port = new byte[2];
             FwVer = new byte[2];
-            I_activeTime = new byte[2];
+            InactivityTime = new byte[2];
             
             // The first 4 bytes are skipped. The fixed fields then fill bytes 4 to 29
             // (6+4+4+4+2+1+2+1+2 = 26), which is why 30 bytes is the minimum.
@@ -52,7 +52,7 @@ namespace Plugin.BravoRia
             i += 2;
             Dhcp = data[i];
             i += 1;
-            System.Buffer.BlockCopy(data, i, I_activeTime, 0, 2);
+            System.Buffer.BlockCopy(data, i, InactivityTime, 0, 2);
             i += 2;
 
             // Http is optional and is read from byte 30 only when the reply is longer than 30

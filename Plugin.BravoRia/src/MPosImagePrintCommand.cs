@@ -131,35 +131,34 @@ namespace Plugin.BravoRia
         /// folder, so each call overwrites the previous file. Alpha is ignored and the resolution
         /// is set to 96 DPI. Returns null on failure.
         /// </summary>
-        public static async Task<StorageFile> writeableBitmapToStorageFile(Windows.UI.Xaml.Media.Imaging.WriteableBitmap WB, Guid encoderId)
+        public static async Task<StorageFile> writeableBitmapToStorageFile(Windows.UI.Xaml.Media.Imaging.WriteableBitmap writeableBitmap, Guid encoderId)
         {
             MPosDebug.WriteLine("writeableBitmapToStorageFile : START");
             MPosDebug.WriteLine("writeableBitmapToStorageFile : encoderId = " + encoderId.ToString());
 
             StorageFile file = null;
 
-            Guid BitmapEncoderGuid = encoderId;
-            string FileName = "tempImgFile";
+            string fileName = "tempImgFile";
 
             try
             {
                 MPosDebug.WriteLine("writeableBitmapToStorageFile : TemporaryFolder.Path = " + ApplicationData.Current.TemporaryFolder.Path);
-                file = await ApplicationData.Current.TemporaryFolder.CreateFileAsync(FileName, CreationCollisionOption.ReplaceExisting);
+                file = await ApplicationData.Current.TemporaryFolder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
 
                 using (IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.ReadWrite))
                 {
-                    MPosDebug.WriteLine("writeableBitmapToStorageFile : WB.PixelWidth = " + WB.PixelWidth); // (int) Width of the WriteableBitmap
-                    MPosDebug.WriteLine("writeableBitmapToStorageFile : WB.PixelHeight = " + WB.PixelHeight); // (int) Height of the WriteableBitmap
+                    MPosDebug.WriteLine("writeableBitmapToStorageFile : writeableBitmap.PixelWidth = " + writeableBitmap.PixelWidth); // (int) Width of the WriteableBitmap
+                    MPosDebug.WriteLine("writeableBitmapToStorageFile : writeableBitmap.PixelHeight = " + writeableBitmap.PixelHeight); // (int) Height of the WriteableBitmap
 
-                    BitmapEncoder encoder = await BitmapEncoder.CreateAsync(BitmapEncoderGuid, stream);
-                    Stream pixelStream = WB.PixelBuffer.AsStream();
+                    BitmapEncoder encoder = await BitmapEncoder.CreateAsync(encoderId, stream);
+                    Stream pixelStream = writeableBitmap.PixelBuffer.AsStream();
                     byte[] pixels = new byte[pixelStream.Length];
                     await pixelStream.ReadAsync(pixels, 0, pixels.Length);
 
                     encoder.SetPixelData(BitmapPixelFormat.Bgra8,
                                     BitmapAlphaMode.Ignore,
-                                    (uint)WB.PixelWidth,
-                                    (uint)WB.PixelHeight,
+                                    (uint)writeableBitmap.PixelWidth,
+                                    (uint)writeableBitmap.PixelHeight,
                                     96.0,
                                     96.0,
                                     pixels);
@@ -257,7 +256,7 @@ namespace Plugin.BravoRia
                 }
             }
 
-            float nex_val;
+            float grayValue;
 
             for (y = 0; y < dwHeight; y++)
             {
@@ -269,11 +268,11 @@ namespace Plugin.BravoRia
 
                     // The sum is averaged with integer division, so (10 + 11 + 11) / 3 gives 10.
                     // All three channels then hold the same gray value.
-                    nex_val = (int)((oldR + oldG + oldB) / 3);
+                    grayValue = (int)((oldR + oldG + oldB) / 3);
 
-                    pixelImg[(4 * (x + dwWidth * y))] = (byte)MPosImagePrintCommand.Round(nex_val);
-                    pixelImg[(4 * (x + dwWidth * y)) + 1] = (byte)MPosImagePrintCommand.Round(nex_val);
-                    pixelImg[(4 * (x + dwWidth * y)) + 2] = (byte)MPosImagePrintCommand.Round(nex_val);
+                    pixelImg[(4 * (x + dwWidth * y))] = (byte)MPosImagePrintCommand.Round(grayValue);
+                    pixelImg[(4 * (x + dwWidth * y)) + 1] = (byte)MPosImagePrintCommand.Round(grayValue);
+                    pixelImg[(4 * (x + dwWidth * y)) + 2] = (byte)MPosImagePrintCommand.Round(grayValue);
                 }
             }
 
@@ -309,11 +308,11 @@ namespace Plugin.BravoRia
                         dither_val = (float)((7.0 / 16) * quant_error);
                         pixel_val = pixelImg[(4 * ((x + 1) + dwWidth * y)) + r] + dither_val;
                         if (pixel_val < 0)
-                            pixelImg[(4 * ((x + 1) + dwWidth * y)) + r] = (byte)0;
+                            pixelImg[(4 * ((x + 1) + dwWidth * y)) + r] = 0;
                         else if (pixel_val >= 0 && pixel_val < 255)
                             pixelImg[(4 * ((x + 1) + dwWidth * y)) + r] = (byte)MPosImagePrintCommand.Round(pixel_val);
                         else
-                            pixelImg[(4 * ((x + 1) + dwWidth * y)) + r] = (byte)255;
+                            pixelImg[(4 * ((x + 1) + dwWidth * y)) + r] = 255;
                     }
 
                     if (y + 1 < dwHeight && x - 1 >= 0)
@@ -321,11 +320,11 @@ namespace Plugin.BravoRia
                         dither_val = (float)((3.0 / 16) * quant_error);
                         pixel_val = pixelImg[(4 * ((x - 1) + dwWidth * (y + 1))) + r] + dither_val;
                         if (pixel_val < 0)
-                            pixelImg[(4 * ((x - 1) + dwWidth * (y + 1))) + r] = (byte)0;
+                            pixelImg[(4 * ((x - 1) + dwWidth * (y + 1))) + r] = 0;
                         else if (pixel_val >= 0 && pixel_val < 255)
                             pixelImg[(4 * ((x - 1) + dwWidth * (y + 1))) + r] = (byte)MPosImagePrintCommand.Round(pixel_val);
                         else
-                            pixelImg[(4 * ((x - 1) + dwWidth * (y + 1))) + r] = (byte)255;
+                            pixelImg[(4 * ((x - 1) + dwWidth * (y + 1))) + r] = 255;
                     }
 
                     if (y + 1 < dwHeight)
@@ -333,11 +332,11 @@ namespace Plugin.BravoRia
                         dither_val = (float)((5.0 / 16) * quant_error);
                         pixel_val = pixelImg[(4 * (x + dwWidth * (y + 1))) + r] + dither_val;
                         if (pixel_val < 0)
-                            pixelImg[(4 * (x + dwWidth * (y + 1))) + r] = (byte)0;
+                            pixelImg[(4 * (x + dwWidth * (y + 1))) + r] = 0;
                         else if (pixel_val >= 0 && pixel_val < 255)
                             pixelImg[(4 * (x + dwWidth * (y + 1))) + r] = (byte)MPosImagePrintCommand.Round(pixel_val);
                         else
-                            pixelImg[(4 * (x + dwWidth * (y + 1))) + r] = (byte)255;
+                            pixelImg[(4 * (x + dwWidth * (y + 1))) + r] = 255;
                     }
 
                     if (y + 1 < dwHeight && x + 1 < dwWidth)
@@ -345,11 +344,11 @@ namespace Plugin.BravoRia
                         dither_val = (float)((1.0 / 16) * quant_error);
                         pixel_val = pixelImg[(4 * ((x + 1) + dwWidth * (y + 1))) + r] + dither_val;
                         if (pixel_val < 0)
-                            pixelImg[(4 * ((x + 1) + dwWidth * (y + 1))) + r] = (byte)0;
+                            pixelImg[(4 * ((x + 1) + dwWidth * (y + 1))) + r] = 0;
                         else if (pixel_val >= 0 && pixel_val < 255)
                             pixelImg[(4 * ((x + 1) + dwWidth * (y + 1))) + r] = (byte)MPosImagePrintCommand.Round(pixel_val);
                         else
-                            pixelImg[(4 * ((x + 1) + dwWidth * (y + 1))) + r] = (byte)255;
+                            pixelImg[(4 * ((x + 1) + dwWidth * (y + 1))) + r] = 255;
                     }
 
                     pixelImg[(4 * (x + dwWidth * y)) + r] = (byte)new_pixel;
@@ -700,28 +699,28 @@ namespace Plugin.BravoRia
             // This is the ESC a n alignment command, where n is 0 for left, 1 for center and 2 for
             // right. For any other alignment value, the first two bytes are zeroed and the third
             // stays 0.
-            byte[] commandPixcelPrint = new byte[] { 0x1b, 0x61, 0x00 };
-            byte[] command = new byte[pos + commandPixcelPrint.Length];
+            byte[] alignmentCmd = new byte[] { 0x1b, 0x61, 0x00 };
+            byte[] command = new byte[pos + alignmentCmd.Length];
 
             switch (alignment)
             {
                 case (int)MPosAlignment.MPosAlignmentLeft:
-                    commandPixcelPrint[2] = 0x00;
+                    alignmentCmd[2] = 0x00;
                     break;
                 case (int)MPosAlignment.MPosAlignmentCenter:
-                    commandPixcelPrint[2] = 0x01;
+                    alignmentCmd[2] = 0x01;
                     break;
                 case (int)MPosAlignment.MPosAlignmentRight:
-                    commandPixcelPrint[2] = 0x02;
+                    alignmentCmd[2] = 0x02;
                     break;
                 default:
-                    commandPixcelPrint[0] = 0x00;
-                    commandPixcelPrint[1] = 0x00;
+                    alignmentCmd[0] = 0x00;
+                    alignmentCmd[1] = 0x00;
                     break;
             }
 
-            Buffer.BlockCopy(commandPixcelPrint, 0, command, 0, commandPixcelPrint.Length);
-            Buffer.BlockCopy(tempBuffer, 0, command, commandPixcelPrint.Length, (int)pos);
+            Buffer.BlockCopy(alignmentCmd, 0, command, 0, alignmentCmd.Length);
+            Buffer.BlockCopy(tempBuffer, 0, command, alignmentCmd.Length, (int)pos);
 
             MPosDebug.WriteLine("getRleCmd : outBuffer length = " + command.Length.ToString());
             MPosDebug.WriteLine("getRleCmd : END");
@@ -791,28 +790,28 @@ namespace Plugin.BravoRia
                 totalLine = totalLine + curLine;
             }
 
-            byte[] commandPixcelPrint = new byte[] { 0x1b, 0x61, 0x00 };
-            byte[] command = new byte[pos + commandPixcelPrint.Length];
+            byte[] alignmentCmd = new byte[] { 0x1b, 0x61, 0x00 };
+            byte[] command = new byte[pos + alignmentCmd.Length];
 
             switch (alignment)
             {
                 case (int)MPosAlignment.MPosAlignmentLeft:
-                    commandPixcelPrint[2] = 0x00;
+                    alignmentCmd[2] = 0x00;
                     break;
                 case (int)MPosAlignment.MPosAlignmentCenter:
-                    commandPixcelPrint[2] = 0x01;
+                    alignmentCmd[2] = 0x01;
                     break;
                 case (int)MPosAlignment.MPosAlignmentRight:
-                    commandPixcelPrint[2] = 0x02;
+                    alignmentCmd[2] = 0x02;
                     break;
                 default:
-                    commandPixcelPrint[0] = 0x00;
-                    commandPixcelPrint[1] = 0x00;
+                    alignmentCmd[0] = 0x00;
+                    alignmentCmd[1] = 0x00;
                     break;
             }
 
-            Buffer.BlockCopy(commandPixcelPrint, 0, command, 0, commandPixcelPrint.Length);
-            Buffer.BlockCopy(tempBuffer, 0, command, commandPixcelPrint.Length, (int)pos);
+            Buffer.BlockCopy(alignmentCmd, 0, command, 0, alignmentCmd.Length);
+            Buffer.BlockCopy(tempBuffer, 0, command, alignmentCmd.Length, (int)pos);
 
             MPosDebug.WriteLine("getGSv0Cmd : outBuffer length = " + command.Length.ToString());
             MPosDebug.WriteLine("getGSv0Cmd : END");

@@ -85,7 +85,7 @@ namespace Plugin.BravoRia
 		/// Replies come back to the bound local port. Returns 0 when the socket is null or any step
 		/// throws, since the exception is caught here.
 		/// </summary>
-		private async Task<uint> sendMessage(string message, int localPort, int remotePort, DatagramSocket listenerSocket, NetworkAdapter adatper = null)
+		private async Task<uint> sendMessage(string message, int localPort, int remotePort, DatagramSocket listenerSocket, NetworkAdapter adapter = null)
 		{
 			uint writtenBytes = 0;
 
@@ -94,10 +94,10 @@ namespace Plugin.BravoRia
 
 			try
 			{
-				if (adatper == null)
+				if (adapter == null)
 					await listenerSocket.BindServiceNameAsync(localPort.ToString());
 				else
-					await listenerSocket.BindServiceNameAsync(localPort.ToString(), adatper);
+					await listenerSocket.BindServiceNameAsync(localPort.ToString(), adapter);
 
 				// Sent to the limited broadcast address, so it reaches only the local subnet of
 				// the bound adapter.

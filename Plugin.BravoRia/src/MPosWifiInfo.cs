@@ -16,7 +16,7 @@ namespace Plugin.BravoRia
         public byte Baudrate { get; set; }
         public byte[] FwVer { get; set; }
         public byte Dhcp { get; set; }
-        public byte[] I_activeTime { get; set; }
+        public byte[] InactivityTime { get; set; }
         public byte Http { get; set; }
         public byte[] Mask { get; set; }
         public byte[] SystemName { get; set; }
@@ -32,7 +32,7 @@ namespace Plugin.BravoRia
             Gateway = new byte[4];
             Port = new byte[2];
             FwVer = new byte[2];
-            I_activeTime = new byte[2];
+            InactivityTime = new byte[2];
             Mask = new byte[2];
             SystemName = new byte[64];
             
@@ -56,7 +56,7 @@ namespace Plugin.BravoRia
             i += 2;
             Dhcp = data[i];
             i += 1;
-            System.Buffer.BlockCopy(data, i, I_activeTime, 0, 2);
+            System.Buffer.BlockCopy(data, i, InactivityTime, 0, 2);
             i += 2;
             Http = data[i];
             i += 1;

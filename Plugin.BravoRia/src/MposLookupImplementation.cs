@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Windows.Networking;
 using Windows.Networking.Connectivity;
 using Windows.Networking.Sockets;
-using Windows.Networking.Connectivity;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.Rfcomm;
 using System.Text;
@@ -91,7 +90,7 @@ namespace Plugin.BravoRia
                 // as an Ethernet announcement; any other packet needs at least 47 bytes and the
                 // 18-byte header below to be read as Wi-Fi, and anything else is dropped without a
                 // trace.
-                if ((byData[0] == (byte)'I') && (byData[1] == (byte)'M') && (byData[2] == (byte)'I') && (byData[3] == (byte)'N'))
+                if ((byData[0] == 'I') && (byData[1] == 'M') && (byData[2] == 'I') && (byData[3] == 'N'))
                 {
                     //Ethernet
                     MPosEthernetInfo mPosEthernetInfo = new MPosEthernetInfo(byData);
@@ -141,10 +140,10 @@ namespace Plugin.BravoRia
                     // The Wi-Fi header is 18 fixed bytes that must all match; the check only runs
                     // when the packet is at least 47 bytes long, so none of these indexes can go
                     // out of range.
-                    if ((byData[0] == (byte)0x5F) && (byData[1] == (byte)0x5F) && (byData[2] == (byte)0x5b) && (byData[3] == (byte)0x49)
-                        && (byData[4] == (byte)0x5F) && (byData[5] == (byte)0x46) && (byData[6] == (byte)0x5D) && (byData[7] == (byte)0x5F) && (byData[8] == (byte)0x5F) && (byData[9] == (byte)0x5b)
-                        && (byData[10] == (byte)0x52) && (byData[11] == (byte)0x45) && (byData[12] == (byte)0x47) && (byData[13] == (byte)0x5f) && (byData[14] == (byte)0x52) && (byData[15] == (byte)0x53)
-                        && (byData[16] == (byte)0x50) && (byData[17] == (byte)0x5D))
+                    if ((byData[0] == 0x5F) && (byData[1] == 0x5F) && (byData[2] == 0x5b) && (byData[3] == 0x49)
+                        && (byData[4] == 0x5F) && (byData[5] == 0x46) && (byData[6] == 0x5D) && (byData[7] == 0x5F) && (byData[8] == 0x5F) && (byData[9] == 0x5b)
+                        && (byData[10] == 0x52) && (byData[11] == 0x45) && (byData[12] == 0x47) && (byData[13] == 0x5f) && (byData[14] == 0x52) && (byData[15] == 0x53)
+                        && (byData[16] == 0x50) && (byData[17] == 0x5D))
                     {
 
                         MPosWifiInfo wifiInfo = new MPosWifiInfo(byData);
@@ -217,24 +216,24 @@ namespace Plugin.BravoRia
             // the earlier Bluetooth list in place.
             _pairedDeviceCollection.Clear();
 
-            foreach (var rfCommm in resultCollection)
+            foreach (var rfcommDevice in resultCollection)
 			{
-				if (rfCommm == null)
+				if (rfcommDevice == null)
 				{
 					continue;
 				}
 
-				BluetoothDevice tempDevice = null;
+				BluetoothDevice bluetoothDevice = null;
 				// FromIdAsync can return null, for example when a paired device has since been
 				// removed; such entries are skipped, as are devices without a host name.
-				tempDevice = await BluetoothDevice.FromIdAsync(rfCommm.Id);
+				bluetoothDevice = await BluetoothDevice.FromIdAsync(rfcommDevice.Id);
                 
-				if (tempDevice != null)
+				if (bluetoothDevice != null)
 				{
-					if (tempDevice.HostName != null)
+					if (bluetoothDevice.HostName != null)
 					{
-						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: HostName = " + tempDevice.HostName.ToString());
-                        string macAddress = tempDevice.HostName.ToString();
+						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: HostName = " + bluetoothDevice.HostName.ToString());
+                        string macAddress = bluetoothDevice.HostName.ToString();
                         // The host name can come wrapped in parentheses; the first and last
                         // characters are then dropped, e.g. "(00:11:22:33:44:55)" becomes
                         // "00:11:22:33:44:55".
@@ -246,23 +245,23 @@ namespace Plugin.BravoRia
 						_pairedDeviceCollection.Add(new MposConnectionInformation()
 						{
 							IntefaceType = MPosInterfaceType.MPOS_IF_BLUETOOTH,
-							Name = tempDevice.Name,
-							BluetoohDeviceId = tempDevice.DeviceId,
+							Name = bluetoothDevice.Name,
+							BluetoohDeviceId = bluetoothDevice.DeviceId,
                             MacAddress = macAddress
 						});
 
-						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: BluetoothAddress = " + tempDevice.BluetoothAddress.ToString());
-						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: ClassOfDevice = " + tempDevice.ClassOfDevice.ToString());
-						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: ConnectionStatus = " + tempDevice.ConnectionStatus.ToString());
-						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: DeviceId = " + tempDevice.DeviceId.ToString());
-						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: HostName = " + tempDevice.HostName.ToString());
-						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: Name = " + tempDevice.Name.ToString());
-						var rfcommServices = tempDevice.RfcommServices;
+						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: BluetoothAddress = " + bluetoothDevice.BluetoothAddress.ToString());
+						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: ClassOfDevice = " + bluetoothDevice.ClassOfDevice.ToString());
+						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: ConnectionStatus = " + bluetoothDevice.ConnectionStatus.ToString());
+						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: DeviceId = " + bluetoothDevice.DeviceId.ToString());
+						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: HostName = " + bluetoothDevice.HostName.ToString());
+						MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: Name = " + bluetoothDevice.Name.ToString());
+						var rfcommServices = bluetoothDevice.RfcommServices;
 						if (rfcommServices != null)
 						{
 							MPosDebug.WriteLine("MposLookupImplementation refreshBluetoothDevicesList: rfcommServices.Count = " + rfcommServices.Count.ToString());
 						}
-						tempDevice = null;
+						bluetoothDevice = null;
 					}
 				}
 			}
