@@ -53,7 +53,7 @@ namespace Plugin.BravoRia
 
         public async Task<bool> openAsync(uint timeout = 3)
         {
-            int status = 1000;
+            int status = MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             string hostName = ConnectionInfo;
             string serviceName = string.Empty;
 
@@ -91,7 +91,7 @@ namespace Plugin.BravoRia
             }
             status = await task;
 
-            if (status != 0)
+            if (status != MPosResultCodes.MPOS_OK)
             {
                 MPosDebug.WriteLine("ConnectionImplementation openAsync : Err Code = " + status, debugId);
                 MPosDebug.WriteLine("ConnectionImplementation openAsync : END", debugId);
@@ -229,7 +229,7 @@ namespace Plugin.BravoRia
 
         private async Task<int> connectSocketAsync(string hostName, string serviceName, uint timeout)
         {
-			int status = 1000;
+			int status = MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
 			bool result = true;
 			MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : START", this.debugId);
             MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : hostName = " + hostName.ToString(), this.debugId);
@@ -271,7 +271,7 @@ namespace Plugin.BravoRia
 
                 await Task.Delay(100);
 
-                status = 0;
+                status = MPosResultCodes.MPOS_OK;
             }
 			catch (Exception ex)
 			{
@@ -300,7 +300,7 @@ namespace Plugin.BravoRia
 				{
 					MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : there is no other RFCOMM connection to the same device", this.debugId);
 				}
-				status = 1000;
+				status = MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
 			}
 			finally
 			{

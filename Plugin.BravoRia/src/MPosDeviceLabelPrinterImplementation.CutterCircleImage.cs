@@ -34,7 +34,7 @@ namespace Plugin.BravoRia
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation setCuttingPosition : END", this.debugId);
                 // 1002 is returned when the port is not open. drawCircle and drawImage use 1010
                 // for the same state.
-                return 1002;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_NO_OPEN;
             }
 
             // Clamps the offset to the range -100..100, so 250 is sent as TA100 and -300 as
@@ -62,7 +62,7 @@ namespace Plugin.BravoRia
             Abstractions.MPosDebug.WriteLine("PrinterImplementation setCuttingPosition : END", this.debugId);
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
             return outputResult;
         }
@@ -93,7 +93,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : MPOS_FAIL_NO_OPEN", this.debugId);
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : END", this.debugId);
-                return 1002;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_NO_OPEN;
             }
 
             // A period of zero or below is raised to 1, so "CUTy,0" is never sent. The period is
@@ -117,7 +117,7 @@ namespace Plugin.BravoRia
             Abstractions.MPosDebug.WriteLine("PrinterImplementation setAutoCutter : END", this.debugId);
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
             return outputResult;
         }
@@ -149,14 +149,14 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : MPOS_FAIL_OPENED", this.debugId);
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : END", this.debugId);
-                return 1010;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_OPENED;
             }
             // Check the argument.
             if (Enum.GetValues(typeof(Abstractions.MPosLabelCircle)).Cast<int>().Any(x => x == sizeSelection) != true)
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : MPOS_FAIL_INVALID_PARAMETER", this.debugId);
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : END", this.debugId);
-                return 1004;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
             }
             // Negative positions are clamped to 0 and the multiplier to 1..4. For example, (-5,
             // 10, size, 9) is sent as "CD0,10,size,4".
@@ -182,7 +182,7 @@ namespace Plugin.BravoRia
             Abstractions.MPosDebug.WriteLine("PrinterImplementation drawCircle : END", this.debugId);
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
             return outputResult;
         }
@@ -215,7 +215,7 @@ namespace Plugin.BravoRia
             // Starts at 1000 rather than 0, so a pass where no format yields pixel data, or no
             // command is built, or an exception is swallowed, still reports failure. Only a
             // positive write count sets it to 0.
-            int outputResult = 1000;
+            int outputResult = Abstractions.MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawImage : START", this.debugId);
 
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawImage : brightness = " + brightness.ToString(), this.debugId);
@@ -226,7 +226,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_OPENED", this.debugId);
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END", this.debugId);
-                return 1010;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_OPENED;
             }
 
             // Only a WriteableBitmap is accepted. Any other object type, or null, returns 1004.
@@ -236,7 +236,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER", this.debugId);
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END", this.debugId);
-                return 1004;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Only zero is rejected here. Any other width, including a negative one, is passed on
@@ -245,7 +245,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
-                return 1004;
+                return Abstractions.MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             try
@@ -346,7 +346,7 @@ namespace Plugin.BravoRia
                     Abstractions.MPosDebug.WriteLine("PrinterImplementation drawImage : END", this.debugId);
                     if (writtenBytes <= 0)
                     {
-                        outputResult = 1000;
+                        outputResult = Abstractions.MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
                     }
                     else
                     {
@@ -436,7 +436,7 @@ namespace Plugin.BravoRia
                 {
                     saFile = null;
                     pixelData = null;
-                    outputResult = 1000;
+                    outputResult = Abstractions.MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
                 }
                 else if (isCompress)
                 {
@@ -468,7 +468,7 @@ namespace Plugin.BravoRia
                     Abstractions.MPosDebug.WriteLine("PrinterImplementation drawImage : END", this.debugId);
                     if (writtenBytes <= 0)
                     {
-                        outputResult = 1000;
+                        outputResult = Abstractions.MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
                     }
                 }
             }
@@ -482,7 +482,7 @@ namespace Plugin.BravoRia
                     "PrinterImplementation drawImage : END");
                 // Access denied and file not found are passed up to the caller. Every other
                 // exception is logged and swallowed, and the call reports 1000.
-                outputResult = 1000;
+                outputResult = Abstractions.MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
                 if (e.HResult == unchecked((int)0x80070005))
                 {
                     throw e;

@@ -23,7 +23,7 @@ namespace Plugin.BravoRia
 
             // 1000 is the generic failure result. It is returned when no write happens, the write
             // reports zero bytes, or a non-rethrown exception occurs.
-            int ret = 1000;
+            int ret = MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             StorageFile sfile = null;
             uint [] info = new uint[2];
             byte[] cmd = null;
@@ -121,7 +121,7 @@ namespace Plugin.BravoRia
                     MPosDebug.WriteLine("PrinterImplementation drawImageFile : END", debugId);
                     if (writeBytes <= 0)
                     {
-                        ret = 1000;
+                        ret = MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
                     }
                     else
                     {
@@ -246,7 +246,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation drawBlock : END", debugId);
             if (writeBytes <= 0)
             {
-                return 1000;
+                return MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
 
             return MPosIntReturnCode.MPOS_SUCCESS;
@@ -309,7 +309,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMaxiCode : END", debugId);
             if (writeBytes <= 0)
             {
-                return 1000;
+                return MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
 
             return MPosIntReturnCode.MPOS_SUCCESS;
@@ -392,7 +392,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeDataMatrix : END", debugId);
             if (writeBytes <= 0)
             {
-                return 1000;
+                return MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
 
             return MPosIntReturnCode.MPOS_SUCCESS;

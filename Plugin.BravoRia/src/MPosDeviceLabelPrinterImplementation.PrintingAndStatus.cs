@@ -21,7 +21,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : MPOS_FAIL_NO_OPEN", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : END", debugId);
-                return 1002;
+                return MPosResultCodes.MPOS_FAIL_NO_OPEN;
             }
 
             // Copy counts are clamped to 1..65535 rather than rejected, so 0 or a negative value
@@ -49,7 +49,7 @@ namespace Plugin.BravoRia
             // error here.
             if (writtenBytes<=0)
             {
-                return 1000;
+                return MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
             else
             {
@@ -81,7 +81,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : MPOS_FAIL_NO_OPEN", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : END", debugId);
-                return 1002;
+                return MPosResultCodes.MPOS_FAIL_NO_OPEN;
             }
 
             // This is the only command in this class written with true as the third writeAsync
@@ -94,7 +94,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : NO DATA READ", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : END", debugId);
-                return 1000;
+                return MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
 
             // Both status bytes are read below, so a reply shorter than two bytes is treated as a
@@ -103,7 +103,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : NOT EXPECTED DATA", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : END", debugId);
-                return 1000;
+                return MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
 
             MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : readData[0] = " + readData[0].ToString(), debugId);
@@ -174,7 +174,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : MPOS_FAIL_NO_OPEN", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : END", debugId);
-                return 1002;
+                return MPosResultCodes.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine("PrinterImplementation setTransaction : transactionMode = " + transactionMode.ToString(), debugId);
@@ -184,7 +184,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : MPOS_FAIL_INVALID_PARAMETER", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : END", debugId);
-                return 1004;
+                return MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Any non-zero mode value becomes true (buffering on) and zero becomes false. The
@@ -220,7 +220,7 @@ namespace Plugin.BravoRia
                     // is dropped and 1000 is returned.
                     if (writtenBytes != data.Length)
                     {
-                        retValue = 1000;
+                        retValue = MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
                     }
                     MPosConnection.clearBufferStored();
                 }
@@ -244,7 +244,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setTextEncoding : MPOS_FAIL_NO_OPEN", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation setTextEncoding : END", debugId);
-                return 1002;
+                return MPosResultCodes.MPOS_FAIL_NO_OPEN;
             }
 
             // Only values defined in MPosLabelCodePage are accepted. Anything else returns 1004
@@ -253,7 +253,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : MPOS_FAIL_INVALID_PARAMETER", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : END", debugId);
-                return 1004;
+                return MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Only the chosen code page is stored. No command is sent to the printer, so the call
@@ -277,7 +277,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : MPOS_FAIL_NO_OPEN", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : END", debugId);
-                return 1002;
+                return MPosResultCodes.MPOS_FAIL_NO_OPEN;
             }
 
             // The char is compared by its numeric value against the MPosLabelPrintingType values,
@@ -286,7 +286,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : MPOS_FAIL_INVALID_PARAMETER", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation setPrintingType : END", debugId);
-                return 1004;
+                return MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // The command is "ST" followed by the single type character, for example "ST" + 'd'
@@ -301,7 +301,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
             else
             {
@@ -322,7 +322,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setMargin : MPOS_FAIL_NO_OPEN", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation setMargin : END", debugId);
-                return 1002;
+                return MPosResultCodes.MPOS_FAIL_NO_OPEN;
             }
 
             // Negative margins are clamped to 0 rather than rejected. There is no upper bound.
@@ -349,7 +349,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
             }
             else
             {

@@ -101,7 +101,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("LabelPrinterImplementation selectCommandMode : MPOS_FAIL_INVALID_PARAMETER", debugId);
             MPosDebug.WriteLine("LabelPrinterImplementation selectCommandMode : END", debugId);
-            return 1004;
+            return MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
         }
 
         public int selectInterface(int interfaceType, string address)
@@ -117,7 +117,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation selectInterface : MPOS_FAIL_OPENED", debugId);
                 MPosDebug.WriteLine("LabelPrinterImplementation selectInterface : END", debugId);
-                return 1010;
+                return MPosResultCodes.MPOS_FAIL_OPENED;
             }
 
             // The address is stored only when the interface type is a defined member; otherwise
@@ -132,7 +132,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("LabelPrinterImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER", debugId);
             MPosDebug.WriteLine("LabelPrinterImplementation selectInterface : END", debugId);
-            return 1004;
+            return MPosResultCodes.MPOS_FAIL_INVALID_PARAMETER;
         }
     }
 }

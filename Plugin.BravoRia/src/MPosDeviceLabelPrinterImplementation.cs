@@ -329,7 +329,7 @@ namespace Plugin.BravoRia
 				MPosDebug.WriteLine("LabelPrinterImplementation directIO : MPOS_FAIL_NO_OPEN", this.debugId);
 				MPosDebug.WriteLine("LabelPrinterImplementation directIO : END", this.debugId);
 				// 1002 is returned when the service is not open, as the log line above states.
-				return 1002;
+				return MPosResultCodes.MPOS_FAIL_NO_OPEN;
 			}
 
 
@@ -362,7 +362,7 @@ namespace Plugin.BravoRia
 			}
 			else
 			{
-				ret = 1000;
+				ret = MPosResultCodes.MPOS_FAIL_ERROR_FAILURE;
 			}
 
 

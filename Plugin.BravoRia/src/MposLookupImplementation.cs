@@ -379,12 +379,12 @@ namespace Plugin.BravoRia
                 // from an empty result or an error.
                 if (count > 0)
                 {
-                    return 0;
+                    return MPosResultCodes.MPOS_OK;
                 }
 
             } while (false);
 
-            return 5000;
+            return MPosResultCodes.MPOS_FAIL_NOT_FOUND;
         }
 
 
