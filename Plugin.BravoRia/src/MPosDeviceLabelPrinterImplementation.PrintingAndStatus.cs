@@ -53,7 +53,7 @@ namespace Plugin.BravoRia
             }
             else
             {
-                return 0;
+                return MPosResultCodes.MPOS_OK;
             }
         }
 
@@ -232,7 +232,7 @@ namespace Plugin.BravoRia
             }
 
             MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : END", debugId);
-            return 0;
+            return MPosResultCodes.MPOS_OK;
         }
 
         public virtual async Task<int> setTextEncoding(int textEncoding)
@@ -261,7 +261,7 @@ namespace Plugin.BravoRia
             CodePage = (MPosLabelCodePage)textEncoding; 
 
             MPosDebug.WriteLine("LabelPrinterImplementation setTextEncoding : END", debugId);
-            return 0;
+            return MPosResultCodes.MPOS_OK;
         }
 
         /// <summary>
@@ -305,7 +305,7 @@ namespace Plugin.BravoRia
             }
             else
             {
-                return 0;
+                return MPosResultCodes.MPOS_OK;
             }
         }
 
@@ -353,7 +353,7 @@ namespace Plugin.BravoRia
             }
             else
             {
-                return 0;
+                return MPosResultCodes.MPOS_OK;
             }
         }
 

@@ -96,7 +96,7 @@ namespace Plugin.BravoRia
             {
                 CommandMode = (MPosCommandMode)commandMode;
                 MPosDebug.WriteLine("LabelPrinterImplementation selectCommandMode : END", debugId);
-                return 0;
+                return MPosResultCodes.MPOS_OK;
             }
 
             MPosDebug.WriteLine("LabelPrinterImplementation selectCommandMode : MPOS_FAIL_INVALID_PARAMETER", debugId);
@@ -127,7 +127,7 @@ namespace Plugin.BravoRia
                 InterfaceType = (MPosInterfaceType)interfaceType;
                 ConnectionString = address;
                 MPosDebug.WriteLine("LabelPrinterImplementation selectInterface : END", debugId);
-                return 0;
+                return MPosResultCodes.MPOS_OK;
             }
 
             MPosDebug.WriteLine("LabelPrinterImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER", debugId);

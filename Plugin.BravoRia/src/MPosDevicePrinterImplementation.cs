@@ -1606,18 +1606,14 @@ namespace Plugin.BravoRia
                     sourceFile = await StorageFile.GetFileFromPathAsync(filePath);
                 }
 
-                var imageStreamTask = sourceFile.OpenAsync(FileAccessMode.Read).AsTask();
-
-                IRandomAccessStream imageStream = await imageStreamTask;
+                IRandomAccessStream imageStream = await sourceFile.OpenAsync(FileAccessMode.Read);
 
                 uint scaledImageWidth = 0;
                 uint scaledImageHeight = 0;
 
                 try
                 {
-                    var decoderTask = BitmapDecoder.CreateAsync(pictureGuid, imageStream).AsTask();
-
-                    var decoder = await decoderTask;
+                    var decoder = await BitmapDecoder.CreateAsync(pictureGuid, imageStream);
 
                     if (width == -2) // if width is -2, then print original width.
                     {
@@ -1636,12 +1632,10 @@ namespace Plugin.BravoRia
 
                     // Bgra8 with straight alpha is the pixel layout handed to
                     // MPosImagePrintCommand.
-                    var pixelDataTask =
-                        decoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Straight,
+                    var pixelData =
+                        await decoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Straight,
                                 transform, ExifOrientationMode.IgnoreExifOrientation,
-                                ColorManagementMode.DoNotColorManage).AsTask();
-
-                    var pixelData = await pixelDataTask;
+                                ColorManagementMode.DoNotColorManage);
 
                     byte[] sourcePixels = pixelData.DetachPixelData();
                     if (isCompress == true)
